@@ -1,0 +1,9 @@
+/**
+ * 
+ * ディレクトリに存在するファイルのURLを取得する
+ * 
+ */
+public interface IVLDirectory
+{
+    string Url { get; }
+}

@@ -1,0 +1,9 @@
+/**
+ * 
+ * メッセージ
+ * 
+ */
+public interface IVLMessage
+{
+    string Message { get; }
+}
