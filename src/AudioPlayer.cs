@@ -119,12 +119,11 @@ public class AudioPlayer : MonoBehaviour
         }
         Unload();
 
-        // The Resources result is always overwritten by the bundle lookup below, so the bundle
-        // result decides.
+        // Resources is tried first; the bundles are searched only when it has no such clip.
         _ResClip = Resources.Load(name) as AudioClip;
         foreach (var asset in _Assets)
         {
-            _ResClip = AssetBundleManager.Singleton().Get(asset, name) as AudioClip;
+            _ResClip = _ResClip ?? AssetBundleManager.Singleton().Get(asset, name) as AudioClip;
             if (_ResClip != null)
             {
                 break;

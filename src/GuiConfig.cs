@@ -90,7 +90,7 @@ public class GuiConfig : MonoBehaviour
 			float per_height = Screen.width * ratio.y / ratio.x;
 			BackgroundRect = new Rect(0f, (Screen.height - per_height)/2f, Screen.width, per_height);
 		}
-		else if (config.DisplayFit == Melvemex.GameConfig.DisplayFitCode.NOTHING || config.DisplayFit == Melvemex.GameConfig.DisplayFitCode.WIDTH_HEIGHT) {
+		else if (config.DisplayFit == Melvemex.GameConfig.DisplayFitCode.NONE || config.DisplayFit == Melvemex.GameConfig.DisplayFitCode.WIDTH_HEIGHT) {
 			// else DEFAULT
 			BackgroundRect = new Rect(0f, 0f, Screen.width, Screen.height);
 		}

@@ -361,7 +361,7 @@ public class StoryHandler : AbstractVLSceneController
 		{
 			this._Log.Info = this._Config.ToString();
 			// Techincal information.
-			this._Log.Info = Cyvanor.CachingApiClient.Factory().PrintStatus();
+			this._Log.Info = Cyvanor.CachingApiClient.Factory(null).PrintStatus();
 			
 			this.Notice(this._Log.Info);
 		}
@@ -459,7 +459,7 @@ public class StoryHandler : AbstractVLSceneController
 			if(!this._Config.IsReady){ return; }
 			
 			// Story switching.
-			if(this._Player.Status == Player.StatusType.NotLoaded || this._Player.Status == Player.StatusType.Finished)
+			if(this._Player.Status == Player.StatusType.None || this._Player.Status == Player.StatusType.Finished)
 			{
 				if(this._Config.IsGoingToFinish())
 				{

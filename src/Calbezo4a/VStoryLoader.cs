@@ -206,7 +206,7 @@ namespace Calbezo4a
 					if (text.IsEnd) {
 						AppendChildElement(text_node, "text_end", "YES");
 					}
-					if (text.Mode != VStory.Text.ModeType.Normal) {
+					if (text.Mode != VStory.Text.ModeType.None) {
 						AppendChildElement(text_node, "text_mode", text.ToModeString());
 					}
 					if (text.Blind != VStory.Text.EffectType.None) {
@@ -221,14 +221,14 @@ namespace Calbezo4a
 					if (text.IsTextVibrating) {
 						AppendChildElement(text_node, "text_str_vive", "YES");
 					}
-					if (text.Scroll != VStory.Text.EffectType.None) {
+					if (text.Scroll != VStory.Text.ScrollType.None) {
 						AppendChildElement(text_node, "text_scroll", text.ToScrollString());
 					}
 					if (text.IsFlash) {
 						AppendChildElement(text_node, "text_flash", "YES");
 					}
 					// フォントサイズ
-					if (text.FontSize != VStory.Text.SizeType.M) {
+					if (text.FontSize != VStory.Text.Size.None) {
 						AppendChildElement(text_node, "text_size", text.ToFontSizeString());
 					}
 

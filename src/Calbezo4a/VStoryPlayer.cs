@@ -20,7 +20,7 @@ namespace Calbezo4a
 			Error,		// exception
 		}
 
-		private Melvemex.GameConfig _Config = null;
+		private Melvemex.GameConfig _Config;
 		private VStory _Story = null;
 		private VStory.Sheet _Sheet = null;
 		private List<string> _History = new List<string>();

@@ -318,9 +318,9 @@ namespace Cyvanor
                     else if (unit is ArticleSound) {
                         ArticleSound sound = unit as ArticleSound;
                         ActFar far = sound.Search<ActFar>() as ActFar;
-                        // A sound with an ActFar other than NULL goes to the sub channel. No
-                        // ActFar, or NULL, means the main channel.
-                        if (far != null && far.Far != FarType.NULL) BgmSubSound = sound;
+                        // A sound with an ActFar other than BACK goes to the sub channel. No
+                        // ActFar, or BACK, means the main channel.
+                        if (far != null && far.Far != TinyFarType.BACK) BgmSubSound = sound;
                         else BgmMainSound = sound;
                     }
                     else if (unit is ArticleCamera) {

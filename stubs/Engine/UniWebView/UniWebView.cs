@@ -1,0 +1,36 @@
+// Stand-in for the UniWebView plug-in: a device web view that records what it is asked, and the plug-in demo's UniWebDemo.
+using System.Collections.Generic;
+using UnityEngine;
+
+public class UniWebView : MonoBehaviour
+{
+    /// <summary>The URL that Load() opens.</summary>
+    public string url;
+    /// <summary>The page the web view shows (set by Load).</summary>
+    public string Url;
+    /// <summary>Whether the web view is on screen.</summary>
+    public bool IsShown;
+    /// <summary>Every URL loaded, in order.</summary>
+    public readonly List<string> LoadedUrls = new List<string>();
+    /// <summary>Every script given to EvaluatingJavaScript, in order.</summary>
+    public readonly List<string> EvaluatedScripts = new List<string>();
+
+    public void Load() { Load(url); }
+    public void Load(string aUrl)
+    {
+        url = aUrl;
+        Url = aUrl;
+        LoadedUrls.Add(aUrl);
+    }
+    public void Show() { IsShown = true; }
+    public void Hide() { IsShown = false; }
+    public void EvaluatingJavaScript(string javaScript) { EvaluatedScripts.Add(javaScript); }
+}
+
+/// <summary>The demo scene's script: records each alert it is asked to show.</summary>
+public class UniWebDemo : MonoBehaviour
+{
+    public readonly List<KeyValuePair<float, bool>> Alerts = new List<KeyValuePair<float, bool>>();
+
+    public void ShowAlertInWebview(float time, bool first) { Alerts.Add(new KeyValuePair<float, bool>(time, first)); }
+}
