@@ -650,11 +650,9 @@ public class ExtraStoryController : AbstractVLSceneController
 		// button alone is centred at x = 150. When it is paid, a read button is shown, paired with
 		// the final-chapter button if that is unpaid and displayable.
 		if (checkPayArray [scenarioMain] == 0) {
-			// The detail view picks the slot by selectStory / 4, not % 4, so story 5 reads slot 1.
-			// The index can exceed 3 once selectStory reaches 16.
-			buttonCharaPriceImage [buttonLeft].atlas = atlasStory [selectStory / MAX_STORY_PANEL];
+			buttonCharaPriceImage [buttonLeft].atlas = atlasStory [selectStory % MAX_STORY_PANEL];
 			buttonCharaPriceImage [buttonLeft].spriteName = imageChareBuyArray [scenarioFreeButton];
-			buttonCharaPriceImage [buttonRight].atlas = atlasStory [selectStory / MAX_STORY_PANEL];
+			buttonCharaPriceImage [buttonRight].atlas = atlasStory [selectStory % MAX_STORY_PANEL];
 			buttonCharaPriceImage [buttonRight].spriteName = imageChareBuyArray [scenarioMain];
 			if (chekiDisplayArray [scenarioFreeButton] == scenarioMain) {
 				/**　こっちは無料のボタンを見せる */
@@ -669,7 +667,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			this.buttonCharaPrice [buttonLeft].transform.localPosition = new Vector3 (freeButtonXPos, buttonOutOfLineYpos, 0);
 			this.buttonCharaPriceImage [buttonRight].atlas = atlasMaster;
 			this.buttonCharaPriceImage [buttonRight].spriteName = buttonCharaPriceImageName;
-			this.buttonCharaPriceImage [2].atlas = atlasStory [selectStory / 4];
+			this.buttonCharaPriceImage [2].atlas = atlasStory [selectStory % 4];
 			this.buttonCharaPriceImage [2].spriteName = imageChareBuyArray [2];
 			if ((checkPayArray [2] == 0) && chekiDisplayArray [2] == 1) {
 				//　完読ボタンも表示する
@@ -694,7 +692,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			}
 		}
 		/* 背景とパネルは同じアトラス */
-		imageDetailBg.atlas = atlasStory [selectStory / 4];
+		imageDetailBg.atlas = atlasStory [selectStory % 4];
 		imageDetailBg.spriteName = System.IO.Path.GetFileNameWithoutExtension (extraStory.BgExtraDiscripImageFileName);
 	}
 

@@ -13,7 +13,7 @@ public struct UniWebViewMessage {
             scheme = uriComponents[0];
             string rawBody = String.Empty;
             for (int i = 1; i < uriComponents.Length; i++) {
-                rawBody += uriComponents[i];
+                rawBody += (i > 1 ? "://" : "") + uriComponents[i];
             }
 
             // Only the text between the first and second '?' is read as arguments.

@@ -124,7 +124,7 @@ class VGuiLabel
 			if (charsPerLine > charsTotal + word.Length + 1) {
 				// A line's first word gets no leading space.
 				if (body.Length == 0 || body.EndsWith("\n")) {
-					body = word;
+					body += word;
 					charsTotal = word.Length;
 				} else {
 					body += " " + word;

@@ -231,8 +231,8 @@ namespace Cyvanor
                 // by stepping back.
                 if (piece.Search<ArticleSelector>() != null) return false;
                 
-                NeedToClean = true;
                 ClearUnits();
+                NeedToClean = true;
                 // Backward replay restores only text and fixed images. Sounds, camera, movie,
                 // particles, selector and jumps stay cleared.
                 RetrieveBlock(piece.GetParent() as ArticleBlock, PlayType.BackwardPlayed);
