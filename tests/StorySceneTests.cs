@@ -51,7 +51,14 @@ public class StorySceneTests : IDisposable
 		go.SendMessage(method, arg);
 	}
 
-	private static string Screen { get { return string.Join("\n", StoryScene.Describe()); } }
+	/// <summary>What is on screen, and the last errors logged (for a failing test's message).</summary>
+	private static string Screen
+	{
+		get {
+			string errors = Melvemex.Log.Singleton().Error;
+			return string.Join("\n", StoryScene.Describe()) + "\nlast errors: " + errors.Substring(Math.Max(0, errors.Length - 1500));
+		}
+	}
 
 	/// <summary>The content of the printed line (text, layers, choices, sound, effects, ngui, notice, device).
 	/// The error dialog's mask is left out of ngui: its flag is static, and the download that a

@@ -5,7 +5,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Text;
 using UnityEngine;
 
 public static class StoryScene
@@ -321,8 +320,7 @@ public static class StoryScene
 
 		GUIText notice = handler.NoticeObj.guiText;
 		if (!string.IsNullOrEmpty(notice.text)) {
-			string shown = notice.text.Trim();
-			lines.Add("notice  : " + Quote(shown.Length > 200 ? shown.Substring(0, 200) + "..." : shown));
+			lines.Add("notice  : " + Quote(notice.text.Trim()));
 		}
 		if (EngineHost.PlayedMovies.Count > 0 || EngineHost.Vibrations > 0) {
 			lines.Add("device  : movies " + Join(EngineHost.PlayedMovies) + ", vibrations " + EngineHost.Vibrations);
