@@ -76,6 +76,37 @@ abstract class BaseParticleEffect : MonoBehaviour
 	public abstract bool On(Texture t, Cyvanor.ActParticles act);
 	
 	/// <summary>
+	/// Shows the particles when the command is of the given type
+	/// </summary>
+	/// <param name="t">Texture</param>
+	/// <param name="act">Act Particle</param>
+	/// <param name="type">the effect's own particle type</param>
+	/// <returns>true when shown</returns>
+	protected bool On(Texture t, Cyvanor.ActParticles act, Cyvanor.ParticleType type)
+	{
+		// A missing texture or command also shuts the effect off, while a command of another type
+		// leaves the current state untouched.
+		if(t == null || act == null){
+			Off();
+			return false;
+		}
+		if(act.Type != type){
+			return false;
+		}
+		
+		ParticleTexture = t;
+		Speed = act.Speed;
+		Volume = act.Volume;
+		Size = act.Size;
+		
+		// Any value other than FRONT shows the back layer, so exactly one of the two objects is
+		// active.
+		FrontObject.gameObject.SetActive(act.Far == Cyvanor.TinyFarType.FRONT);
+		BackObject.gameObject.SetActive(act.Far != Cyvanor.TinyFarType.FRONT);
+		return true;
+	}
+	
+	/// <summary>
 	/// off
 	/// </summary>
 	public void Off()

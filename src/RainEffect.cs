@@ -38,31 +38,6 @@ class RainEffect : BaseParticleEffect
 	/// <param name="drop">Act Particle</param>
 	public override bool On(Texture t, Cyvanor.ActParticles drop)
 	{
-		// A missing texture or command also shuts the effect off, while a non-rain command below
-		// leaves the current state untouched.
-		if(t == null || drop == null){
-			Off();
-			return false;
-		}
-		if(drop.Type != Cyvanor.ParticleType.RAIN){
-			return false;
-		}
-		
-		ParticleTexture = t;
-		Speed = drop.Speed;
-		Volume = drop.Volume;
-		Size = drop.Size;
-		
-		// Any value other than FRONT shows the back layer, so exactly one of the two objects is
-		// active.
-		if(drop.Far == Cyvanor.TinyFarType.FRONT){
-			FrontObject.gameObject.SetActive(true);
-			BackObject.gameObject.SetActive(false);
-		}else{
-			FrontObject.gameObject.SetActive(false);
-			BackObject.gameObject.SetActive(true);
-		}
-		
-		return true;
+		return On(t, drop, Cyvanor.ParticleType.RAIN);
 	}
 }
