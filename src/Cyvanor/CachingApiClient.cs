@@ -194,7 +194,7 @@ namespace Cyvanor
                     return;
                 }
                 //ダウンロード中状態にする
-                _StatusTable[item.Name] = CacheStatus.Requesting;
+                SetStatus(item.Name, CacheStatus.Requesting);
                 _Log.Info = "CachingApiClient.WorkRequest()[start]: url=" + item.Url;
 
                 //tcp接続
@@ -394,7 +394,7 @@ namespace Cyvanor
             }
             _Log.Info = "CachingApiClient.Delete(): name=" + name;
             //テーブルの該当する項目を消す
-            _StatusTable[name] = CacheStatus.Empty;
+            SetStatus(name, CacheStatus.Empty);
         }
 
         /// <summary>
