@@ -16,7 +16,7 @@ public class FullWebViewController : AbstractVLSceneController
     {
         if (VLWebViewPrefs.FullWebViewUrl.Equals(string.Empty)) {
             VLLogUtil.Log("NotInsertFullWebViewUrlError: Please Insert FullWebView URL for " +
-                "VLWebViewPrefs.FullWebViewUrl before Trans this Scene.");
+                "VLWebViewPref.FullWebViewUrl before Trans this Scene.");
             // Setup below still runs after MoveScene is called here, because OnAwake does not
             // return.
             this.MoveScene(VLScene.Attention);
