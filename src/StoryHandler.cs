@@ -767,9 +767,6 @@ public class StoryHandler : AbstractVLSceneController
 			if(this.Option.IsAutoBackward())
 			{
 				this._BackwardDialog.Show();
-				// Entering rewind steps back once here and then once more in MoveNextUnit, which
-				// sees IsAutoBackward. This goes back past the unit being shown.
-				this._Player.Back();
 				this.MoveNextUnit();
 			}
 		}

@@ -168,6 +168,8 @@ public class StorySceneTests : IDisposable
 		Send("MenuOption", "OnClick");
 		Send("OptionBack", "OnClick");
 		Assert.Equal("rewind", Line("ngui"));
+		// Entering rewind steps back one piece: the piece before the question shows first.
+		Until(Text("A guide waits where the path splits."));
 		Until(Text("The forest is quiet this morning."));
 		// Rewind stops at the story's first piece (the fade in) and goes back to manual.
 		Until(() => Line("ngui") == "-" && Line("text") == "-");
