@@ -743,6 +743,7 @@ public class ExtraStoryController : AbstractVLSceneController
 		// Tabs with no stories cannot be selected; the detail view is closed either way.
 		if (listCount > 0) {
 			this.selectGenreTab = genreId;
+			this.atlasTopNo = -1;
 		}
 		this.panelCharaDetail.SetActive (false);
 	}

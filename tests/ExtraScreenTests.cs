@@ -87,15 +87,19 @@ public class ExtraScreenTests : IDisposable
 		Tap("ButtonMenu1");
 		Assert.Equal("button_selects4_sort_all_on@Atlas", Sprite("ButtonMenu1"));
 		Assert.Equal(new[] { "story_002", "story_001" }, Panels());
+		// A tab change loads the new tab's atlases.
+		EngineHost.Frames(2);
+		Assert.Equal("story_002@ExtraStory002", Sprite("ButtonChara0"));
 		Tap("ButtonMenu5");
 		Assert.Equal("button_selects4_sort_event_cs@DlExtraStory", Sprite("ButtonMenu5"));
 		Assert.Equal(new[] { "story_002", "story_001" }, Panels());
 
 		Tap("ButtonMenu0");
+		EngineHost.Frames(2);
 		Tap("ButtonChara1");
 		Assert.True(Shown("PanelCharaDetail"));
 		Assert.Equal(1, VLExtraSelectPrefs.SelectStory);
-		Assert.Equal("story_002_bg", Sprite("ImageDetailBg").Split('@')[0]);
+		Assert.Equal("story_002_bg@ExtraStory002", Sprite("ImageDetailBg"));
 
 		Tap("ButtonHome");
 		Assert.Equal("Home", EngineHost.RequestedLevel);
