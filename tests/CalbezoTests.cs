@@ -8,10 +8,10 @@ using Xunit;
 /// <summary>Job 9 (CalbezoX-B read/build/save) and job 10 (VStoryPlayer).</summary>
 public class CalbezoTests
 {
-	/// <summary>Sheet 1: t1, t2 with a choice (L to t3, R to t4 then sheet rNext), t3 and t4 end; sheets 2 and 3 end.</summary>
-	private static VStory MakeStory(int rNext = 3)
+	/// <summary>Sheet 1: t1, t2 with a choice (L to t3 then sheet 2, R to t4 then sheet 3), t3 and t4 end; sheets 2 and 3 end.</summary>
+	private static VStory MakeStory()
 	{
-		var s = new VStory { GameId = 7, AppName = 3, PlayMax = 5 };
+		var s = new VStory { GameId = 7, GameName = "Tale", AppName = 3, PlayMax = 5, TextImage = "box.png" };
 		s.ViewNames.AddRange(new[] { "Ann", "Bob" });
 		var one = new VStory.Sheet { No = 1, NextNo = 2 };
 		one.Texts.Add(1, new VStory.Text { No = 1, BackImg = "bg.png", CharImgLeft = "ann.png", Voice = "v.mp3",
@@ -23,7 +23,7 @@ public class CalbezoTests
 			IsDeviceVibrating = true, IsCharacterVibrating = true, IsTextVibrating = true });
 		one.Selector = new VStory.Selector { BeginNo = 2 };
 		one.Selector.Choices.Add(new VStory.Choice { Text = "L", NextTextNo = 3, NextSheetNo = 2, Point = 1 });
-		one.Selector.Choices.Add(new VStory.Choice { Text = "R", NextTextNo = 4, NextSheetNo = rNext, Point = 2 });
+		one.Selector.Choices.Add(new VStory.Choice { Text = "R", NextTextNo = 4, NextSheetNo = 3, Point = 2 });
 		s.Sheets.Add(1, one);
 		foreach (int no in new[] { 2, 3 }) {
 			var sheet = new VStory.Sheet { No = no };
@@ -35,7 +35,7 @@ public class CalbezoTests
 
 	private static string Dump(VStory s)
 	{
-		var sb = new StringBuilder(s.GameId + "/" + s.AppName + "/" + s.PlayMax + "/" + string.Join(",", s.ViewNames));
+		var sb = new StringBuilder(s.GameId + "/" + s.GameName + "/" + s.TextImage + "/" + s.AppName + "/" + s.PlayMax + "/" + string.Join(",", s.ViewNames));
 		foreach (VStory.Sheet sh in s.Sheets.Values) {
 			sb.Append("|sheet " + sh.No + ">" + sh.NextNo);
 			if (sh.Selector != null)
@@ -48,22 +48,17 @@ public class CalbezoTests
 		return sb.ToString();
 	}
 
-	/// <summary>A story file built and saved by VStoryLoader, with one resource record appended.</summary>
+	/// <summary>A story file built and saved by VStoryLoader, with the story's one resource.</summary>
 	private static byte[] SavedFile()
 	{
 		string path = Path.Combine(LibData.TempDir(), "story.cxb");
+		VStory story = MakeStory();
+		story.Resources.Add("bg.png", new VStory.Resource { Name = "bg.png", Ext = "png", Data = new byte[] { 1, 2, 3 } });
 		var builder = new VStoryLoader();
 		builder.SetVersion30();
-		// The file keeps no per-choice next sheet (a choice reads back the sheet's own), so R keeps 2 here.
-		builder.Load(MakeStory(2));
+		Assert.True(builder.Load(story));
 		Assert.True(builder.Save(path));
-		var mem = new MemoryStream();
-		mem.Write(File.ReadAllBytes(path));
-		var w = new VStoryLoader.ByteWriter(Encoding.UTF8, new BinaryWriter(mem));
-		w.WriteInt(3);
-		w.WriteString("bg.png", 10);
-		w.WriteBytes(new byte[] { 1, 2, 3 });
-		return mem.ToArray();
+		return File.ReadAllBytes(path);
 	}
 
 	// Job 9
@@ -77,7 +72,7 @@ public class CalbezoTests
 		VStory story = reader.Load(file);
 
 		Assert.NotNull(story);
-		Assert.Equal(Dump(MakeStory(2)), Dump(story));
+		Assert.Equal(Dump(MakeStory()), Dump(story));
 		VStory.Resource res = Assert.Single(story.Resources.Values);
 		Assert.Equal(("bg.png", "png"), (res.Name, res.Ext));
 		Assert.Equal(new byte[] { 1, 2, 3 }, res.Data);
@@ -106,7 +101,9 @@ public class CalbezoTests
 		config.UserFirstName = "Kim";
 		var p = new VStoryPlayer();
 		p.LoadConfig(config);
-		p.LoadStory(MakeStory());
+		var reader = new VStoryLoader();
+		reader.SetVersion30();
+		p.LoadStory(reader.Load(SavedFile()));
 		Assert.Equal(VStoryPlayer.PlayerStatus.Loaded, p.Status);
 
 		Assert.True(p.SelectSheet(1));

@@ -155,9 +155,11 @@ namespace Calbezo4a
 		 */
 		public bool Load(VStory story)
 		{
+			Resources = story.Resources;
 			// root
 			XmlNode root = AppendChildElement(Xml, "game", null);
 			AppendChildElement(root, "game_id", story.GameId.ToString());
+			AppendChildElement(root, "game_name", story.GameName);
 			AppendChildElement(root, "app_name", story.AppName.ToString());
 			AppendChildElement(root, "today_play_max", story.PlayMax.ToString());
 			foreach (string name in story.ViewNames) {
@@ -185,6 +187,7 @@ namespace Calbezo4a
 						AppendChildElement(scenario, "select_" + w, choice.Text);
 						AppendChildElement(scenario, "select_" + w + "_point", choice.Point.ToString());
 						AppendChildElement(scenario, "select_" + w + "_id", choice.NextTextNo.ToString());
+						AppendChildElement(scenario, "select_" + w + "_next_no", choice.NextSheetNo.ToString());
 					}
 				}
 
@@ -237,7 +240,7 @@ namespace Calbezo4a
 				}
 			}
 
-			return false;
+			return true;
 		}
 
 		// 子ノードを追加。値を入れることはまずないが、ある
@@ -358,6 +361,7 @@ namespace Calbezo4a
 			story.AppName = ParseInt(Xml, "/game/app_name");
 			story.PlayMax = ParseInt(Xml, "/game/today_play_max");
 			story.ViewNames = ParseStrings(Xml, "/game/view_name");
+			story.TextImage = ParseString(Xml, "/game/textImage");
 
 			// SHEET(scenario based)
 			foreach (XmlNode node in Xml.SelectNodes("//scenario")) {	// any match scenario node
