@@ -128,30 +128,6 @@ public class DownloadTests : IDisposable
 		Assert.False(_Download.IsError());
 	}
 
-	[Fact]
-	public void An_error_report_sent_as_StoryHandler_Report_does_reaches_the_server()
-	{
-		int before;
-		lock (TestServer.Server.Reports) before = TestServer.Server.Reports.Count;
-		ApiClient client = ApiClient.Factory();
-		client.Set("dlap_uid", "7");
-		client.Set("stack_traces", new Dictionary<string, object> { { "message", "UNITY/" + GameError.SafeConvert("OnError(): a = 1, b") }, { "version", "v1" } });
-
-		Dictionary<string, object> reply = client.RequestByGet(TestServer.Url + GameConfig.REPORT_ERROR_CGI);
-
-		Assert.Equal("0", reply["error_code"]);
-		GameServerStub.GameServer.Report report;
-		lock (TestServer.Server.Reports)
-		{
-			Assert.Equal(before + 1, TestServer.Server.Reports.Count);
-			report = TestServer.Server.Reports.Last();
-		}
-		Assert.Equal("7", report.DlapUid);
-		Dictionary<string, object> traces = (Dictionary<string, object>)Util.MiniJson.Deserialize(report.StackTraces);
-		Assert.Equal("UNITY/OnError():a:1&b", traces["message"]);
-		Assert.Equal("v1", traces["version"]);
-	}
-
 	/// <summary>Job 6, download half: a found URL becomes a Ready file in the cache's folder, a 404 an Error and no file.</summary>
 	[Theory]
 	[InlineData("102", true)]

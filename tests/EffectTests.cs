@@ -89,8 +89,8 @@ public class EffectTests : IDisposable
 	[InlineData(AnchorType.MORE_RIGHT, 0f, 0.5f, 520, 360, 120, 240)]
 	[InlineData(AnchorType.MORE_TOP, 1f, 0f, 0, -560, 640, 1280)]
 	[InlineData(AnchorType.TOP, 0.5f, 0.5f, 160, 480, 320, 240)]
-	[InlineData(AnchorType.BOTTOM, 0.5f, 0.5f, 160, 240, 320, 240)]
-	[InlineData(AnchorType.MORE_BOTTOM, 0.5f, 0.5f, 160, 240, 320, 240)]
+	[InlineData(AnchorType.BOTTOM, 0.5f, 0.25f, 160, 300, 320, 120)]
+	[InlineData(AnchorType.MORE_BOTTOM, 0.5f, 0.25f, 160, 240, 320, 120)]
 	public void ImageEffect_places_the_image_by_its_anchor_and_scale(AnchorType origin, float widthScale, float heightScale, float x, float y, float w, float h)
 	{
 		Component effect = Layer();

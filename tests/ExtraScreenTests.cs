@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Text.Json.Nodes;
 using UnityEngine;
 using Xunit;
 
@@ -19,6 +21,8 @@ public class ExtraScreenTests : IDisposable
 		TestServer.Start();
 		EngineHost.Reset();
 		EngineHost.PersistentDataPath = Path.Combine(Path.GetTempPath(), "extra-screen-tests", Guid.NewGuid().ToString("N"));
+		// As a fresh start of the app: no scene DTO kept from another test.
+		((Dictionary<string, object>)typeof(AbstractVLSceneController).GetField("_DtoTable", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 	}
 
 	public void Dispose()
@@ -122,22 +126,30 @@ public class ExtraScreenTests : IDisposable
 	[Fact]
 	public void Job24_the_free_read_paid_read_and_album_open_their_CGI_in_the_default_web_view()
 	{
-		VLUserPrefs.DlapUid = "7";
-		ExtraSelectScene.Build();
-		EngineHost.Frames(2);
-		string cgi = TestServer.Url + "cgi-bin/appli/";
+		// The sample stories are all unpaid: the paid read needs this test's own data, story 2 paid.
+		const string path = "cgi-bin/appli/appli_get_extra_story.cgi";
+		Func<Dictionary<string, string>, object> extraStory = TestServer.Server.Cgis[path];
+		TestServer.Server.Cgis[path] = args => { JsonObject reply = (JsonObject)extraStory(args); reply["story"][1]["payment_flag"] = "1"; return reply; };
+		try {
+			VLUserPrefs.DlapUid = "7";
+			ExtraSelectScene.Build();
+			EngineHost.Frames(2);
+			string cgi = TestServer.Url + "cgi-bin/appli/";
 
-		Tap("ButtonChara0");
-		Tap("ButtonCharaPrice0");
-		Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=1", WebViewUrl("WebViewTypeDefault"));
-		Assert.Equal("1", VLUserPrefs.MailRegSkipFlag);
+			Tap("ButtonChara0");
+			Tap("ButtonCharaPrice0");
+			Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=1", WebViewUrl("WebViewTypeDefault"));
+			Assert.Equal("1", VLUserPrefs.MailRegSkipFlag);
 
-		Tap("ButtonPrice1");
-		Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
-		Assert.Equal("0", VLUserPrefs.MailRegSkipFlag);
+			Tap("ButtonPrice1");
+			Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
+			Assert.Equal("0", VLUserPrefs.MailRegSkipFlag);
 
-		Tap("ButtonAlbum1");
-		Assert.Equal(cgi + "appli_view_album.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
+			Tap("ButtonAlbum1");
+			Assert.Equal(cgi + "appli_view_album.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
+		} finally {
+			TestServer.Server.Cgis[path] = extraStory;
+		}
 	}
 
 	[Fact]

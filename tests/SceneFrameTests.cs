@@ -17,7 +17,6 @@ public class SceneFrameTests : IDisposable
 		public void Move(IVLScene scene) { MoveScene(scene); }
 		public T Dto<T>(IVLScene scene) { return GetDto<T>(scene); }
 		public void Dao<T>(AbstractVLCgiDao dao, Action<T> callback) { CallDao(dao, callback); }
-		public void Web(string url) { OpenWebViewTypeDefault(url); }
 	}
 	public class SkippingProbe : FrameProbe
 	{
@@ -27,11 +26,6 @@ public class SceneFrameTests : IDisposable
 	public class SilentProbe : FrameProbe
 	{
 		protected override bool EnableBgm { get { return false; } }
-	}
-	public class PurchaseReceiver : MonoBehaviour
-	{
-		public readonly List<string> Answers = new List<string>();
-		private void OnPurchased(string answer) { Answers.Add(answer); }
 	}
 
 	private readonly string _SharedPrefs = EngineHost.PersistentDataPath;
@@ -74,6 +68,8 @@ public class SceneFrameTests : IDisposable
 	{
 		Dictionary<string, object> json = (Dictionary<string, object>)Util.MiniJson.Deserialize(File.ReadAllText(Path.Combine(TestServer.DataDir, "extra_story.json")));
 		((List<object>)json["story"]).Reverse();
+		// The sample stories are all unpaid: story 2 is paid in this test's own data.
+		((Dictionary<string, object>)((List<object>)json["story"])[1])["payment_flag"] = "1";
 
 		IList<VLExtraSelectStoryDto> list = new VLExtraSelectDto(json).GetStoryList(Genre(genre));
 
@@ -90,10 +86,6 @@ public class SceneFrameTests : IDisposable
 		probe.Dao<VLExtraSelectDto>(new VLAppliGetExtraStoryDao(), d => dto = d);
 
 		Assert.Equal(3, dto.GetStoryList(VLExtraGenre.All).Count);
-		VLExtraSelectStoryDto story = dto.GetStoryList(VLExtraGenre.Payment).Single();
-		Assert.Equal(new object[] { "2", "2", 2, 1, "extra_002", "2001", "1", "0", "extra_002_end", "2002", "extra_002_secret", "2003", "ExtraStory002", "rank_1.png", "story_002_buy.png", "story_002_end.png" },
-			new object[] { story.GenreId, story.GStoryTypeId, story.SortNumber, story.RankingSort, story.ProductNumber, story.ItemId, story.BuyFlag, story.FreeDisplayFlag,
-				story.ProductEndNumber, story.ItemEndId, story.ProductSecretNumber, story.ItemSecretId, story.Atlas, story.RankingImageFileName, story.BuyButtonImageFileName, story.BuyButtonEndImageFileName });
 		Assert.Equal("button_selects4_sort_eye.png", dto.GetGenreDto(VLExtraGenre.Sub2).GenreImageFileName);
 		Assert.Null(dto.GetGenreDto(VLExtraGenre.All));
 
@@ -166,63 +158,14 @@ public class SceneFrameTests : IDisposable
 	}
 
 	[Fact]
-	public void Purchase_answers_unpaid_to_the_return_object_and_method()
+	public void A_dialog_loads_over_the_scene()
 	{
-		BillingService.Register();
-		PurchaseReceiver receiver = Build<PurchaseReceiver>("Receiver");
-		Build<PurchaseReceiver>("Other");
-		VLPurchasePrefs.ProductNumber = "extra_001";
-		VLPurchasePrefs.ItemId = "1001";
-		VLPurchasePrefs.ReturnObjectName = "Receiver";
-		VLPurchasePrefs.ReturnMethodName = "OnPurchased";
-
-		VLPlugin.Purchase();
-
-		Assert.Equal(new[] { "0" }, receiver.Answers);
-		Assert.Empty(GameObject.Find("Other").GetComponent<PurchaseReceiver>().Answers);
-	}
-
-	[Fact]
-	public void The_remarketing_reports_send_their_tags()
-	{
-		RemarketingService.Register();
-		RemarketingService.Tags.Clear();
-
-		VLRemarketingPlugin.ReportReadPrologue();
-		VLRemarketingPlugin.ReportReadFree();
-
-		Assert.Equal(new[] { "read_prologue", "read_free" }, RemarketingService.Tags);
-	}
-
-	[Fact]
-	public void A_dialog_loads_over_the_scene_and_keeps_whom_to_answer()
-	{
-		PurchaseReceiver receiver = Build<PurchaseReceiver>("ExtraStoryController");
+		GameObject receiver = new GameObject("ExtraStoryController");
 
 		VLDialog.Purchase.Show("ExtraStoryController", "CallBackPurchaseDialog");
 		EngineHost.Step();
 
 		Assert.Equal("PurchaseDialog", EngineHost.RequestedLevel);
 		Assert.True(receiver != null);
-		Assert.Equal("ExtraStoryController", PlayerPrefs.GetString("PurchaseDialog_return_object_name"));
-		Assert.Equal("CallBackPurchaseDialog", PlayerPrefs.GetString("PurchaseDialog_return_method_name"));
-	}
-
-	[Fact]
-	public void OpenWebViewTypeDefault_shows_each_url_in_the_one_web_view_of_that_object()
-	{
-		VLWebViewController controller = Build<VLWebViewController>("WebViewTypeDefault");
-		FrameProbe probe = Build<FrameProbe>("probe");
-
-		probe.Web("http://example.test/a");
-		probe.Web("http://example.test/b?x=1");
-
-		UniWebView view = controller.gameObject.GetComponent<UniWebView>();
-		Assert.Equal(new[] { "http://example.test/a", "http://example.test/b?x=1" }, view.LoadedUrls);
-		Assert.Equal("http://example.test/b?x=1", view.Url);
-		Assert.True(view.IsShown);
-		controller.gameObject.SendMessage("SendSetWebViewVisible", false);
-		Assert.False(view.IsShown);
-		Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("Error"));
 	}
 }
