@@ -63,7 +63,7 @@ public class GuiPartsTests
 		var sb = new StringBuilder();
 		for (int y = 0; y < t.height; y++)
 			for (int x = 0; x < t.width; x++) {
-				Color c = t.GetPixel(x, y);
+				Color c = t.GetPixels()[y * t.width + x];
 				sb.Append(c.r > 0.5f ? 'R' : c.b > 0.5f ? 'B' : '?');
 			}
 		return sb.ToString();

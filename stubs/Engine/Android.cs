@@ -6,11 +6,6 @@ using System.Reflection;
 
 namespace UnityEngine
 {
-    public class AndroidJavaException : Exception
-    {
-        public AndroidJavaException(string message) : base(message) { }
-    }
-
     /// <summary>Wraps a stand-in object; Call/Get reach its members (static or instance) by name through reflection.</summary>
     public class AndroidJavaObject : IDisposable
     {
@@ -19,17 +14,15 @@ namespace UnityEngine
         /// <summary>Throws for a class that has no registered stand-in, as Unity does off-device.</summary>
         public AndroidJavaObject(string className, params object[] args)
         {
-            if (!EngineHost.javaClasses.TryGetValue(className, out Func<object[], object> factory))
-                throw new AndroidJavaException("java.lang.ClassNotFoundException: " + className);
-            target = factory(args ?? new object[0]);
+            if (!EngineHost.javaClasses.TryGetValue(className, out Func<object> factory))
+                throw new Exception("java.lang.ClassNotFoundException: " + className);
+            target = factory();
         }
         internal AndroidJavaObject(object target) { this.target = target; }
 
         public void Call(string methodName, params object[] args) { Invoke(methodName, args); }
         public T Call<T>(string methodName, params object[] args) { return Wrap<T>(Invoke(methodName, args)); }
         public void CallStatic(string methodName, params object[] args) { Invoke(methodName, args); }
-        public T CallStatic<T>(string methodName, params object[] args) { return Wrap<T>(Invoke(methodName, args)); }
-        public T Get<T>(string fieldName) { return Wrap<T>(GetMember(fieldName)); }
         public T GetStatic<T>(string fieldName) { return Wrap<T>(GetMember(fieldName)); }
         public void Dispose() { }
 
@@ -55,9 +48,9 @@ namespace UnityEngine
                 }
                 if (!ok) continue;
                 try { return m.Invoke(m.IsStatic ? null : target, converted); }
-                catch (TargetInvocationException e) { throw new AndroidJavaException(e.InnerException?.Message ?? e.Message); }
+                catch (TargetInvocationException e) { throw new Exception(e.InnerException?.Message ?? e.Message); }
             }
-            throw new AndroidJavaException("java.lang.NoSuchMethodError: " + methodName);
+            throw new Exception("java.lang.NoSuchMethodError: " + methodName);
         }
 
         object GetMember(string name)
@@ -67,7 +60,7 @@ namespace UnityEngine
             if (f != null) return f.GetValue(f.IsStatic ? null : target);
             PropertyInfo p = t.GetProperty(name, Members);
             if (p != null) return p.GetValue(p.GetGetMethod(true).IsStatic ? null : target);
-            throw new AndroidJavaException("java.lang.NoSuchFieldError: " + name);
+            throw new Exception("java.lang.NoSuchFieldError: " + name);
         }
 
         static T Wrap<T>(object value)

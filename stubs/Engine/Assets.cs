@@ -8,29 +8,24 @@ using StbImageSharp;
 
 namespace UnityEngine
 {
-    public enum TextureWrapMode { Repeat, Clamp }
-    public enum TextureFormat { Alpha8 = 1, RGB24 = 3, RGBA32 = 4, ARGB32 = 5 }
+    public enum TextureWrapMode { Clamp }
 
     public static class Resources
     {
         internal static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
-        public static Object Load(string path) { return Load(path, typeof(Object)); }
-        public static T Load<T>(string path) where T : Object { return Load(path, typeof(T)) as T; }
-
-        /// <summary>The host's registered object for the path, else the file dataPath/Resources/path.* of a known kind.</summary>
-        public static Object Load(string path, Type type)
+        /// <summary>The host's registered object for the path, else the file Resources/path.* (beside the program) of a known kind.</summary>
+        public static Object Load(string path)
         {
-            if (EngineHost.resources.TryGetValue(path, out Object registered) && registered && type.IsInstanceOfType(registered))
-                return registered;
-            string full = Path.Combine(Application.dataPath, "Resources", path);
+            if (EngineHost.resources.TryGetValue(path, out Object registered) && registered != null) return registered;
+            string full = Path.Combine(AppContext.BaseDirectory, "Resources", path);
             string dir = Path.GetDirectoryName(full), file = Path.GetFileName(full);
             if (!Directory.Exists(dir)) return null;
             foreach (string f in Directory.GetFiles(dir).OrderBy(f => f, StringComparer.Ordinal))
             {
                 if (!string.Equals(Path.GetFileNameWithoutExtension(f), file, StringComparison.OrdinalIgnoreCase)) continue;
-                if (!cache.TryGetValue(f, out Object asset) || !asset) asset = LoadFile(f);
-                if (asset == null || !type.IsInstanceOfType(asset)) continue;
+                if (!cache.TryGetValue(f, out Object asset) || asset == null) asset = LoadFile(f);
+                if (asset == null) continue;
                 cache[f] = asset;
                 return asset;
             }
@@ -65,7 +60,6 @@ namespace UnityEngine
     {
         readonly byte[] _bytes;
         public TextAsset(byte[] bytes) { _bytes = bytes ?? new byte[0]; }
-        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
         public byte[] bytes { get { return _bytes; } }
         public string text
         {
@@ -89,8 +83,7 @@ namespace UnityEngine
     {
         Color[] _pixels;
 
-        public Texture2D(int width, int height) : this(width, height, TextureFormat.ARGB32, true) { }
-        public Texture2D(int width, int height, TextureFormat format, bool mipmap) { Resize(width, height); }
+        public Texture2D(int width, int height) { Resize(width, height); }
 
         void Resize(int w, int h)
         {
@@ -120,44 +113,16 @@ namespace UnityEngine
             return true;
         }
 
-        public Color GetPixel(int x, int y)
-        {
-            x = Math.Max(0, Math.Min(width - 1, x));
-            y = Math.Max(0, Math.Min(height - 1, y));
-            return _pixels[y * width + x];
-        }
-        public void SetPixel(int x, int y, Color color)
-        {
-            if (x >= 0 && y >= 0 && x < width && y < height) _pixels[y * width + x] = color;
-        }
         public Color[] GetPixels() { return (Color[])_pixels.Clone(); }
-        public Color[] GetPixels(int x, int y, int blockWidth, int blockHeight)
-        {
-            CheckBlock(x, y, blockWidth, blockHeight);
-            var block = new Color[blockWidth * blockHeight];
-            for (int j = 0; j < blockHeight; j++) Array.Copy(_pixels, (y + j) * width + x, block, j * blockWidth, blockWidth);
-            return block;
-        }
-        public void SetPixels(Color[] colors) { SetPixels(0, 0, width, height, colors); }
         public void SetPixels(int x, int y, int blockWidth, int blockHeight, Color[] colors)
         {
-            CheckBlock(x, y, blockWidth, blockHeight);
+            if (x < 0 || y < 0 || blockWidth < 0 || blockHeight < 0 || x + blockWidth > width || y + blockHeight > height)
+                throw new ArgumentException("Texture rectangle is out of bounds");
             if (colors == null || colors.Length < blockWidth * blockHeight) throw new ArgumentException("Array size must be at least width*height");
             for (int j = 0; j < blockHeight; j++) Array.Copy(colors, j * blockWidth, _pixels, (y + j) * width + x, blockWidth);
         }
-        void CheckBlock(int x, int y, int w, int h)
-        {
-            if (x < 0 || y < 0 || w < 0 || h < 0 || x + w > width || y + h > height) throw new ArgumentException("Texture rectangle is out of bounds");
-        }
         /// <summary>Uploads to the GPU in Unity; nothing to do here.</summary>
         public void Apply() { }
-
-        internal override Object CopyAsset()
-        {
-            var copy = (Texture2D)base.CopyAsset();
-            copy._pixels = (Color[])_pixels.Clone();
-            return copy;
-        }
     }
 
     public class AudioClip : Object
@@ -165,7 +130,6 @@ namespace UnityEngine
         internal WWW source;
         /// <summary>True once the data behind the clip is there (a clip from WWW: when the request is done).</summary>
         public bool isReadyToPlay { get { return source == null || source.isDone; } }
-        public float length { get; set; }
     }
 
     /// <summary>Plays nothing: keeps the clip, volume and play state it is given.</summary>
@@ -175,7 +139,6 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public float volume { get { return _volume; } set { _volume = Mathf.Clamp01(value); } }
         public bool loop { get; set; }
-        public bool mute { get; set; }
         public bool isPlaying { get; private set; }
         public void Play() { isPlaying = clip != null; }
         public void Stop() { isPlaying = false; }

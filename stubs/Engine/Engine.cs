@@ -7,15 +7,7 @@ using System.Text;
 
 namespace UnityEngine
 {
-    /// <summary>AddComponent also adds the required component types when the object lacks them.</summary>
-    [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-    public class RequireComponent : Attribute
-    {
-        public readonly Type m_Type0;
-        public RequireComponent(Type requiredComponent) { m_Type0 = requiredComponent; }
-    }
-
-    public enum FullScreenMovieControlMode { Full, Minimal, CancelOnInput, Hidden }
+    public enum FullScreenMovieControlMode { Hidden }
 
     public static class Time
     {
@@ -27,15 +19,14 @@ namespace UnityEngine
 
     public static class Screen
     {
-        public static int width { get { return EngineHost.ScreenWidth; } }
-        public static int height { get { return EngineHost.ScreenHeight; } }
+        public static int width { get { return 640; } }
+        public static int height { get { return 960; } }
     }
 
     public static class Application
     {
-        public static string dataPath { get { return EngineHost.DataPath; } }
         public static string persistentDataPath { get { return Directory.CreateDirectory(EngineHost.PersistentDataPath).FullName; } }
-        public static string temporaryCachePath { get { return Directory.CreateDirectory(EngineHost.TemporaryCachePath).FullName; } }
+        public static string temporaryCachePath { get { return Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "unity-standin", "cache")).FullName; } }
         public static int targetFrameRate { get; set; } = -1;
         public static void Quit() { EngineHost.QuitRequested = true; }
         public static void OpenURL(string url) { EngineHost.OpenedUrls.Add(url); }
@@ -47,12 +38,7 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Write("Log: ", message); }
-        public static void Log(object message, Object context) { Write("Log: ", message); }
-        public static void LogWarning(object message) { Write("Warning: ", message); }
-        public static void LogWarning(object message, Object context) { Write("Warning: ", message); }
         public static void LogError(object message) { Write("Error: ", message); }
-        public static void LogError(object message, Object context) { Write("Error: ", message); }
-        public static void LogException(Exception exception) { Write("Error: ", exception); }
         static void Write(string kind, object message)
         {
             string line = kind + (message ?? "Null");
@@ -69,7 +55,6 @@ namespace UnityEngine
             EngineHost.PlayedMovies.Add(path);
             return true;
         }
-        public static bool PlayFullScreenMovie(string path) { return PlayFullScreenMovie(path, Color.black, FullScreenMovieControlMode.Full); }
     }
 
     /// <summary>Kept in persistentDataPath/PlayerPrefs.txt, one "key TAB type TAB value" line each, written on every change.</summary>
@@ -134,9 +119,6 @@ namespace UnityEngine
         public static void SetInt(string key, int value) { Set(key, 'i', value.ToString(CultureInfo.InvariantCulture)); }
         public static void SetFloat(string key, float value) { Set(key, 'f', value.ToString("R", CultureInfo.InvariantCulture)); }
         public static void SetString(string key, string value) { Set(key, 's', value ?? ""); }
-        public static bool HasKey(string key) { return Prefs.ContainsKey(key); }
-        public static void DeleteKey(string key) { if (Prefs.Remove(key)) Save(); }
-        public static void DeleteAll() { Prefs.Clear(); Save(); }
         public static void Save()
         {
             var sb = new StringBuilder();
@@ -146,20 +128,17 @@ namespace UnityEngine
         }
     }
 
-    /// <summary>A camera; WorldToScreenPoint maps world units orthographically (orthographicSize units = half the viewport height).</summary>
+    /// <summary>A camera; WorldToScreenPoint maps world units orthographically (orthographic size 1: one unit = half the viewport height).</summary>
     public class Camera : Behaviour
     {
         public Rect rect { get; set; } = new Rect(0, 0, 1, 1);
-        public float orthographicSize { get; set; } = 1f;
-        public float depth { get; set; }
-        public static Camera main { get { return (Camera)Object.FindObjectOfType(typeof(Camera)); } }
 
         public Vector3 WorldToScreenPoint(Vector3 position)
         {
             float px = rect.x * Screen.width, py = rect.y * Screen.height;
             float pw = rect.width * Screen.width, ph = rect.height * Screen.height;
             Vector3 p = position - transform.position;
-            float pixelsPerUnit = ph / 2f / orthographicSize;
+            float pixelsPerUnit = ph / 2f;
             return new Vector3(px + pw / 2f + p.x * pixelsPerUnit, py + ph / 2f + p.y * pixelsPerUnit, p.z);
         }
     }
@@ -169,39 +148,28 @@ namespace UnityEngine
         public bool enabled { get; set; } = true;
     }
 
-    public class BoxCollider : Collider
-    {
-        public Vector3 center { get; set; }
-        public Vector3 size { get; set; } = Vector3.one;
-    }
+    public class BoxCollider : Collider { }
 
     /// <summary>What OnCollisionEnter receives; the host makes one for the object that was hit.</summary>
     public class Collision
     {
         public Collision(GameObject other) { gameObject = other; }
         public GameObject gameObject { get; private set; }
-        public Transform transform { get { return gameObject.transform; } }
-        public Collider collider { get { return gameObject.GetComponent<Collider>(); } }
     }
 
     public class Renderer : Component
     {
         Material _material;
-        public bool enabled { get; set; } = true;
         public Material material { get { return _material ?? (_material = new Material()); } set { _material = value; } }
     }
 
     public class ParticleSystemRenderer : Renderer { }
 
-    /// <summary>A particle emitter: records its settings and whether it plays.</summary>
-    [RequireComponent(typeof(ParticleSystemRenderer))]
+    /// <summary>A particle emitter: records its settings; adding one adds its ParticleSystemRenderer, as in Unity.</summary>
     public class ParticleSystem : Component
     {
         public float startSpeed { get; set; } = 5f;
         public float startSize { get; set; } = 1f;
         public float emissionRate { get; set; } = 10f;
-        public bool isPlaying { get; private set; }
-        public void Play() { isPlaying = true; }
-        public void Stop() { isPlaying = false; }
     }
 }

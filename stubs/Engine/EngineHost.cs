@@ -16,14 +16,14 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, bool>> pendingLevels = new List<KeyValuePair<string, bool>>();
         static readonly List<string> pendingClicks = new List<string>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
-        internal static readonly Dictionary<string, Func<object[], object>> javaClasses = new Dictionary<string, Func<object[], object>>();
+        internal static readonly Dictionary<string, Func<object>> javaClasses = new Dictionary<string, Func<object>>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         internal static double time;
         internal static int frameCount;
 
         /// <summary>Live GameObjects of the scene (not prefabs or bundle assets).</summary>
         public static IEnumerable<GameObject> Objects { get { return allObjects.Where(o => o.inScene).ToList(); } }
-        /// <summary>What the GUI draw calls of the last frame drew: "Label: text", "Button: text", "TextField: text", "Window: title", "Box: text", "Texture: name".</summary>
+        /// <summary>What the GUI draw calls of the last frame drew: "Label: text", "Button: text", "TextField: text", "Window: title".</summary>
         public static readonly List<string> GuiRecord = new List<string>();
         /// <summary>Name of the last level loaded through Application.LoadLevel/LoadLevelAdditive (applied at the frame's end).</summary>
         public static string RequestedLevel { get; private set; }
@@ -41,14 +41,8 @@ namespace UnityEngine
         public static readonly List<string> LogLines = new List<string>();
         /// <summary>Whether Debug output is also written to Console.Error.</summary>
         public static bool EchoLog = true;
-        /// <summary>Screen size in pixels (Screen.width/height).</summary>
-        public static int ScreenWidth = 640, ScreenHeight = 960;
-        /// <summary>Application.dataPath (Resources files are read from its "Resources" folder).</summary>
-        public static string DataPath = AppContext.BaseDirectory.TrimEnd('/', '\\');
         /// <summary>Application.persistentDataPath (created when read).</summary>
         public static string PersistentDataPath = Path.Combine(Path.GetTempPath(), "unity-standin", "persistent");
-        /// <summary>Application.temporaryCachePath (created when read).</summary>
-        public static string TemporaryCachePath = Path.Combine(Path.GetTempPath(), "unity-standin", "cache");
 
         /// <summary>Runs one frame: Start, FixedUpdate, Update, coroutines, OnGUI; then applies requested level loads.</summary>
         public static void Step()
@@ -81,8 +75,7 @@ namespace UnityEngine
         }
 
         /// <summary>Registers the stand-in of a Java class: AndroidJavaClass/AndroidJavaObject of that name call its members by reflection.</summary>
-        public static void RegisterJavaClass(string javaClassName, Func<object[], object> factory) { javaClasses[javaClassName] = factory; }
-        public static void RegisterJavaClass(string javaClassName, Func<object> factory) { javaClasses[javaClassName] = args => factory(); }
+        internal static void RegisterJavaClass(string javaClassName, Func<object> factory) { javaClasses[javaClassName] = factory; }
 
         /// <summary>Destroys every object and clears coroutines, resources, levels, records, time and the PlayerPrefs cache (Java classes stay).</summary>
         public static void Reset()
@@ -103,7 +96,7 @@ namespace UnityEngine
             Vibrations = 0;
             time = 0;
             frameCount = 0;
-            GUI.backgroundColor = GUI.color = Color.white;
+            GUI.backgroundColor = Color.white;
             PlayerPrefs.Unload();
         }
 
@@ -117,7 +110,7 @@ namespace UnityEngine
                 pendingLevels.RemoveAt(0);
                 if (!level.Value)
                     foreach (GameObject go in allObjects.ToArray())
-                        if (go.inScene && ReferenceEquals(go.transform.parent, null) && !go.keepOnLoad) go.DestroyObject();
+                        if (go.inScene && ReferenceEquals(go.transform.parent, null)) go.DestroyObject();
                 RequestedLevel = level.Key;
                 LevelRequested?.Invoke(level.Key, level.Value);
             }
@@ -224,11 +217,11 @@ namespace UnityEngine
                 object r = m.Invoke(target, args);
                 if (r is IEnumerator routine && target is MonoBehaviour b) b.StartCoroutine(routine);
             }
-            catch (TargetInvocationException e) { Debug.LogException(e.InnerException ?? e); }
+            catch (TargetInvocationException e) { Debug.LogError(e.InnerException ?? e); }
         }
 
         /// <summary>Calls the method on every script of the object: with a value, a 1-parameter method (value converted) or else a 0-parameter one.</summary>
-        internal static void SendMessage(GameObject go, string methodName, object value, SendMessageOptions options)
+        internal static void SendMessage(GameObject go, string methodName, object value)
         {
             bool received = false;
             foreach (Component c in go.components.ToArray())
@@ -252,8 +245,7 @@ namespace UnityEngine
                 }
                 Invoke(c, m, args);
             }
-            if (!received && options == SendMessageOptions.RequireReceiver)
-                Debug.LogError("SendMessage " + methodName + " has no receiver!");
+            if (!received) Debug.LogError("SendMessage " + methodName + " has no receiver!");
         }
 
         static object ConvertArg(object value, Type type)
@@ -277,11 +269,6 @@ namespace UnityEngine
             return co;
         }
 
-        internal static void StopCoroutines(MonoBehaviour owner)
-        {
-            foreach (Coroutine co in coroutines) if (ReferenceEquals(co.owner, owner)) co.done = true;
-        }
-
         static void Resume(Coroutine co)
         {
             object y;
@@ -290,13 +277,13 @@ namespace UnityEngine
                 if (!co.routine.MoveNext()) { co.done = true; return; }
                 y = co.routine.Current;
             }
-            catch (Exception e) { co.done = true; Debug.LogException(e); return; }
+            catch (Exception e) { co.done = true; Debug.LogError(e); return; }
             co.resumeFrame = frameCount + 1;
             co.resumeTime = 0;
             co.waitFor = null;
             if (y is WaitForSeconds w) co.resumeTime = time + w.seconds;
             else if (y is IEnumerator nested) co.waitFor = StartCoroutine(co.owner, nested);
-            else if (y is Coroutine || y is WWW || y is AsyncOperation) co.waitFor = y;
+            else if (y is Coroutine || y is WWW) co.waitFor = y;
         }
 
         static bool Ready(Coroutine co)

@@ -2,12 +2,9 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.Reflection;
 
 namespace UnityEngine
 {
-    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
     /// <summary>Base of every engine object; a destroyed one compares equal to null, as in Unity.</summary>
     public class Object
     {
@@ -23,25 +20,15 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object o) { return o is Object x ? this == x : o == null && IsNull(this); }
         public override int GetHashCode() { return base.GetHashCode(); }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
-        public static void Destroy(Object obj) { DestroyImmediate(obj, false); }
-        public static void Destroy(Object obj, float t) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj) { DestroyImmediate(obj, false); }
         public static void DestroyImmediate(Object obj, bool allowDestroyingAssets)
         {
             if (!IsNull(obj)) obj.DestroyObject();
         }
         internal virtual void DestroyObject() { destroyed = true; }
-
-        public static void DontDestroyOnLoad(Object target)
-        {
-            GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (!ReferenceEquals(go, null)) go.transform.root.gameObject.keepOnLoad = true;
-        }
 
         /// <summary>First live component of that type on a scene object, or null.</summary>
         public static Object FindObjectOfType(Type type)
@@ -52,29 +39,21 @@ namespace UnityEngine
             return null;
         }
 
-        /// <summary>Clones a GameObject (with its children and components) or a component's object, or copies an asset.</summary>
+        /// <summary>Clones a GameObject with its children and components (the project instantiates prefabs only).</summary>
         public static Object Instantiate(Object original)
         {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            if (original is GameObject go) return GameObject.CloneTree(go);
-            if (original is Component c)
-            {
-                GameObject clone = GameObject.CloneTree(c.gameObject);
-                return clone.components[c.gameObject.components.IndexOf(c)];
-            }
-            return original.CopyAsset();
+            return GameObject.CloneTree((GameObject)original);
         }
-        internal virtual Object CopyAsset() { return (Object)MemberwiseClone(); }
         internal object ShallowCopy() { return MemberwiseClone(); }
     }
 
     public sealed class GameObject : Object
     {
         internal readonly List<Component> components = new List<Component>();
-        internal bool active = true, isAsset, keepOnLoad;
+        internal bool active = true, isAsset;
         readonly Transform _transform;
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name)
         {
             this.name = name;
@@ -101,8 +80,7 @@ namespace UnityEngine
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
         public Component AddComponent(Type type)
         {
-            foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                if (GetComponent(r.m_Type0) == null) AddComponent(r.m_Type0);
+            if (type == typeof(ParticleSystem) && GetComponent<Renderer>() == null) AddComponent<ParticleSystemRenderer>();
             Component c = (Component)Activator.CreateInstance(type, true);
             c.go = this;
             components.Add(c);
@@ -121,30 +99,11 @@ namespace UnityEngine
             foreach (Component c in components) if (!c.destroyed && type.IsInstanceOfType(c)) return c;
             return null;
         }
-        public T GetComponentInChildren<T>()
-        {
-            if (!activeInHierarchy) return default(T);
-            T found = GetComponent<T>();
-            if (found != null) return found;
-            foreach (Transform child in _transform.children)
-            {
-                found = child.gameObject.GetComponentInChildren<T>();
-                if (found != null) return found;
-            }
-            return default(T);
-        }
 
-        public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
         public GUIText guiText { get { return GetComponent<GUIText>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
-        public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            EngineHost.SendMessage(this, methodName, value, options);
-        }
-        public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value = null) { EngineHost.SendMessage(this, methodName, value); }
 
         /// <summary>Active scene object by name; a name with '/' is a path whose last parts must match the hierarchy.</summary>
         public static GameObject Find(string name)
@@ -224,19 +183,11 @@ namespace UnityEngine
             set { if (ReferenceEquals(go, null)) base.name = value; else go.name = value; }
         }
         public T GetComponent<T>() { return ReferenceEquals(go, null) ? default(T) : go.GetComponent<T>(); }
-        public Component GetComponent(Type type) { return go?.GetComponent(type); }
-        public T GetComponentInChildren<T>() { return ReferenceEquals(go, null) ? default(T) : go.GetComponentInChildren<T>(); }
         public AudioSource audio { get { return GetComponent<AudioSource>(); } }
         public GUITexture guiTexture { get { return GetComponent<GUITexture>(); } }
-        public GUIText guiText { get { return GetComponent<GUIText>(); } }
-        public Camera camera { get { return GetComponent<Camera>(); } }
         public Renderer renderer { get { return GetComponent<Renderer>(); } }
 
-        public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
-        {
-            go.SendMessage(methodName, value, options);
-        }
-        public void SendMessage(string methodName, SendMessageOptions options) { go.SendMessage(methodName, null, options); }
+        public void SendMessage(string methodName, object value = null) { go.SendMessage(methodName, value); }
 
         internal override void DestroyObject()
         {
@@ -262,14 +213,6 @@ namespace UnityEngine
             }
             return EngineHost.StartCoroutine(this, routine);
         }
-        public Coroutine StartCoroutine(string methodName, object value = null)
-        {
-            MethodInfo m = EngineHost.FindMethod(GetType(), methodName, value == null ? 0 : 1);
-            if (m == null) { Debug.LogError("Coroutine '" + methodName + "' couldn't be started!"); return null; }
-            return StartCoroutine((IEnumerator)m.Invoke(this, value == null ? null : new[] { value }));
-        }
-        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.done = true; }
-        public void StopAllCoroutines() { EngineHost.StopCoroutines(this); }
         public static void print(object message) { Debug.Log(message); }
     }
 
@@ -303,8 +246,6 @@ namespace UnityEngine
         static float Div(float a, float b) { return b == 0 ? a : a / b; }
 
         public Transform root { get { return ReferenceEquals(_parent, null) ? this : _parent.root; } }
-        public int childCount { get { return children.Count; } }
-        public Transform GetChild(int index) { return children[index]; }
         public IEnumerator GetEnumerator() { return children.ToArray().GetEnumerator(); }
 
         public Vector3 position
@@ -350,9 +291,7 @@ namespace UnityEngine
         internal override void DestroyObject() { Debug.LogError("Destroying the transform component is not allowed."); }
     }
 
-    public class YieldInstruction { }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal IEnumerator routine;
         internal MonoBehaviour owner;
@@ -362,15 +301,11 @@ namespace UnityEngine
         internal object waitFor;
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         internal readonly float seconds;
         public WaitForSeconds(float seconds) { this.seconds = seconds; }
     }
 
-    public class AsyncOperation : YieldInstruction
-    {
-        public bool isDone { get { return true; } }
-        public float progress { get { return 1f; } }
-    }
+    public class AsyncOperation { }
 }

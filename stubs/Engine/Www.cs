@@ -1,20 +1,11 @@
-// Stand-in for Unity's downloads (UnityEngine): WWW (file:// read at once, http(s):// on a background task), WWWForm, AssetBundle.
+// Stand-in for Unity's downloads (UnityEngine): WWW (file:// read at once, http(s):// GET on a background task), AssetBundle.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Net.Http;
-using System.Text;
 using System.Threading.Tasks;
 
 namespace UnityEngine
 {
-    public class WWWForm
-    {
-        internal readonly List<KeyValuePair<string, string>> fields = new List<KeyValuePair<string, string>>();
-        public void AddField(string fieldName, string value) { fields.Add(new KeyValuePair<string, string>(fieldName, value ?? "")); }
-        public void AddField(string fieldName, int i) { AddField(fieldName, i.ToString()); }
-    }
-
     public class WWW : IDisposable
     {
         static readonly HttpClient http = new HttpClient();
@@ -24,14 +15,12 @@ namespace UnityEngine
         AssetBundle _bundle;
         AudioClip _clip;
 
-        public WWW(string url) : this(url, (WWWForm)null) { }
-        /// <summary>POSTs the form's fields (application/x-www-form-urlencoded) for http; a file URL ignores the form.</summary>
-        public WWW(string url, WWWForm form)
+        public WWW(string url)
         {
             this.url = url;
             if (url.StartsWith("file://", StringComparison.OrdinalIgnoreCase)) ReadFile(url);
             else if (url.StartsWith("http://", StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
-                Task.Run(() => Request(url, form));
+                Task.Run(() => Request(url));
             else Finish(null, "Malformed URL: " + url);
         }
 
@@ -44,13 +33,11 @@ namespace UnityEngine
             catch (Exception) { Finish(null, "Couldn't open file " + path); }
         }
 
-        async Task Request(string url, WWWForm form)
+        async Task Request(string url)
         {
             try
             {
-                HttpResponseMessage response = form == null
-                    ? await http.GetAsync(url)
-                    : await http.PostAsync(url, new FormUrlEncodedContent(form.fields));
+                HttpResponseMessage response = await http.GetAsync(url);
                 byte[] body = await response.Content.ReadAsByteArrayAsync();
                 Finish(body, response.IsSuccessStatusCode ? null : (int)response.StatusCode + " " + response.ReasonPhrase);
             }
@@ -66,11 +53,8 @@ namespace UnityEngine
 
         public string url { get; private set; }
         public bool isDone { get { return _done; } }
-        public float progress { get { return _done ? 1f : 0f; } }
         /// <summary>Null while running and on success; the failure's message otherwise.</summary>
         public string error { get { return _done ? _error : null; } }
-        public byte[] bytes { get { return _done && _bytes != null ? _bytes : new byte[0]; } }
-        public string text { get { return Encoding.UTF8.GetString(bytes); } }
 
         /// <summary>The downloaded file as a bundle of one blank UIAtlas object named after the file; null until done or on failure.</summary>
         public AssetBundle assetBundle
@@ -84,8 +68,7 @@ namespace UnityEngine
 
         /// <summary>A clip named after the URL's file, ready to play once the download is done.</summary>
         public AudioClip audioClip { get { return GetAudioClip(false); } }
-        public AudioClip GetAudioClip(bool threeD) { return GetAudioClip(threeD, false); }
-        public AudioClip GetAudioClip(bool threeD, bool stream)
+        public AudioClip GetAudioClip(bool threeD)
         {
             return _clip ?? (_clip = new AudioClip { name = Path.GetFileNameWithoutExtension(FileName()), source = this });
         }
@@ -98,7 +81,6 @@ namespace UnityEngine
 
         public void Dispose() { }
 
-        public static string EscapeURL(string s) { return Uri.EscapeDataString(s).Replace("%20", "+"); }
         public static string UnEscapeURL(string s) { return Uri.UnescapeDataString(s.Replace('+', ' ')); }
     }
 
@@ -114,9 +96,7 @@ namespace UnityEngine
             _atlas.AddComponent<UIAtlas>();
         }
 
-        public Object mainAsset { get { return _atlas; } }
-        public Object Load(string name) { return Load(name, typeof(Object)); }
-        public Object Load(string name, Type type) { return name == _atlas.name && type.IsInstanceOfType(_atlas) ? _atlas : null; }
+        public Object Load(string name) { return name == _atlas.name ? _atlas : null; }
         public Object[] LoadAll() { return new Object[] { _atlas }; }
         public void Unload(bool unloadAllLoadedObjects)
         {

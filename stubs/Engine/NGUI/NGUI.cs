@@ -20,10 +20,7 @@ public class UILabel : UIWidget
 
 public class UIAtlas : MonoBehaviour { }
 
-public class UIPanel : MonoBehaviour
-{
-    public float alpha = 1f;
-}
+public class UIPanel : MonoBehaviour { }
 
 public class UIGrid : MonoBehaviour { }
 

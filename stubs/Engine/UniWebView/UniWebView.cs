@@ -12,19 +12,14 @@ public class UniWebView : MonoBehaviour
     public bool IsShown;
     /// <summary>Every URL loaded, in order.</summary>
     public readonly List<string> LoadedUrls = new List<string>();
-    /// <summary>Every script given to EvaluatingJavaScript, in order.</summary>
-    public readonly List<string> EvaluatedScripts = new List<string>();
 
-    public void Load() { Load(url); }
-    public void Load(string aUrl)
+    public void Load()
     {
-        url = aUrl;
-        Url = aUrl;
-        LoadedUrls.Add(aUrl);
+        Url = url;
+        LoadedUrls.Add(url);
     }
     public void Show() { IsShown = true; }
     public void Hide() { IsShown = false; }
-    public void EvaluatingJavaScript(string javaScript) { EvaluatedScripts.Add(javaScript); }
 }
 
 /// <summary>The demo scene's script: records each alert it is asked to show.</summary>
