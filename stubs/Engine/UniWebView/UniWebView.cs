@@ -10,13 +10,10 @@ public class UniWebView : MonoBehaviour
     public string Url;
     /// <summary>Whether the web view is on screen.</summary>
     public bool IsShown;
-    /// <summary>Every URL loaded, in order.</summary>
-    public readonly List<string> LoadedUrls = new List<string>();
 
     public void Load()
     {
         Url = url;
-        LoadedUrls.Add(url);
     }
     public void Show() { IsShown = true; }
     public void Hide() { IsShown = false; }
