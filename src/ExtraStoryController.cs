@@ -499,8 +499,8 @@ public class ExtraStoryController : AbstractVLSceneController
 		int topNum = (int)-(pos.x / CHARA_PANEL_SIZE);
 		VLLogUtil.Log(new object[] {"pos " + pos.x});
 
-		// Reloads only when the leftmost visible panel changes, so per-frame calls are cheap. It
-		// loads up to four atlases starting at topNum into slots 0..3.
+		// Reloads only when the leftmost visible panel changes or a tab change resets atlasTopNo,
+		// so per-frame calls are cheap. It loads up to four atlases starting at topNum into slots 0..3.
 		if (topNum >= 0 && topNum != this.atlasTopNo) {
 			//　トップナンバーとアトラストップナンバーが違うならロードする
 			for (int i = 0; i < MAX_STORY_PANEL; i++) {
