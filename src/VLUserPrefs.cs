@@ -14,14 +14,14 @@ public class VLUserPrefs
 		set { PlayerPrefs.SetString("dlap_uid", value); }
 	}
 
-	//姓
+	//名
 	public static string FirstName
 	{
 		get { return PlayerPrefs.GetString("first_name", string.Empty); }
 		set { PlayerPrefs.SetString("first_name", value); }
 	}
 
-	//名
+	//姓
 	public static string LastName
 	{
 		get { return PlayerPrefs.GetString("last_name", string.Empty); }

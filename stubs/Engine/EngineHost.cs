@@ -16,7 +16,7 @@ namespace UnityEngine
         static readonly List<KeyValuePair<string, bool>> pendingLevels = new List<KeyValuePair<string, bool>>();
         static readonly List<string> pendingClicks = new List<string>();
         internal static readonly Dictionary<string, Object> resources = new Dictionary<string, Object>();
-        internal static readonly Dictionary<string, Func<object>> javaClasses = new Dictionary<string, Func<object>>();
+        internal static readonly Dictionary<string, Type> javaClasses = new Dictionary<string, Type>();
         static readonly Dictionary<string, MethodInfo> methodCache = new Dictionary<string, MethodInfo>();
         internal static double time;
         internal static int frameCount;
@@ -75,7 +75,7 @@ namespace UnityEngine
         }
 
         /// <summary>Registers the stand-in of a Java class: AndroidJavaClass/AndroidJavaObject of that name call its members by reflection.</summary>
-        internal static void RegisterJavaClass(string javaClassName, Func<object> factory) { javaClasses[javaClassName] = factory; }
+        internal static void RegisterJavaClass(string javaClassName, Type type) { javaClasses[javaClassName] = type; }
 
         /// <summary>Destroys every object and clears coroutines, resources, levels, records, time and the PlayerPrefs cache (Java classes stay).</summary>
         public static void Reset()

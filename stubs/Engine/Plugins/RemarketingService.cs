@@ -12,7 +12,7 @@ public class RemarketingService
     /// <summary>Makes AndroidJavaClass(JavaClassName) reach this stand-in.</summary>
     public static void Register()
     {
-        EngineHost.RegisterJavaClass(JavaClassName, () => new RemarketingService());
+        EngineHost.RegisterJavaClass(JavaClassName, typeof(RemarketingService));
     }
 
     public static void sendTag(string tag)
