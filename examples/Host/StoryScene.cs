@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using static ExtraSelectScene;
 
 public static class StoryScene
 {
@@ -368,13 +369,6 @@ public static class StoryScene
 		return go;
 	}
 
-	static GameObject Child(GameObject parent, string name)
-	{
-		GameObject go = new GameObject(name);
-		go.transform.SetParent(parent.transform, false);
-		return go;
-	}
-
 	static GameObject Audio(GameObject parent, string name)
 	{
 		GameObject go = Child(parent, name);
@@ -433,10 +427,5 @@ public static class StoryScene
 	static Component Script(string type)
 	{
 		return (Component)UnityEngine.Object.FindObjectOfType(Scripts.GetType(type, true));
-	}
-
-	static GameObject Find(string name)
-	{
-		return EngineHost.Objects.FirstOrDefault(o => o.name == name);
 	}
 }

@@ -54,12 +54,7 @@ namespace Cyvanor
         /// </summary>
         public Dictionary<string, object> RequestByGet(string url)
         {
-            string query = BuildQuery();
-            if (query.Length > 0)
-            {
-                url += (url.Contains("?") ? "&" : "?") + query;
-            }
-            return Request(url, "GET");
+            return Request(url + "?" + BuildQuery(), "GET");
         }
 
         private string BuildQuery()
