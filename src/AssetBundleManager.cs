@@ -60,6 +60,7 @@ class AssetBundleManager
             if (obj == null) { return; }
 
             WWW www = new WWW(Uri.EscapeUriString(obj.Url));
+            while (!www.isDone) { System.Threading.Thread.Sleep(1); }
             if (www.assetBundle == null) { return; }
 
             // A second load of the same package keeps the first bundle and drops the new one.

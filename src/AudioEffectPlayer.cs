@@ -20,11 +20,11 @@ public class AudioEffectPlayer : MonoBehaviour
         _Config = config;
     }
     /// <summary>
-    /// SetConfig must be called before any Play method, since a null config throws here.
+    /// False without an AudioSource, as for the fallback built by Singleton.
     /// </summary>
     private bool EnableBgm()
     {
-        return _Config.IsReady && _Config.EnableBgm == GameConfig.Tribool.TRUE;
+        return _Audio != null && _Config.IsReady && _Config.EnableBgm == GameConfig.Tribool.TRUE;
     }
     /// <summary>
     /// Clips are loaded once here; a Play call before Start has no AudioSource to use.

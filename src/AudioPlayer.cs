@@ -64,7 +64,7 @@ public class AudioPlayer : MonoBehaviour
                 Unload();
                 return;
             }
-            Load(sound);
+            bool isNew = Load(sound);
             // Without an effect the music plays at once at full volume; a fade already in progress
             // is not restarted.
             ActEffect act = sound.Search<ActEffect>() as ActEffect;
@@ -73,6 +73,7 @@ public class AudioPlayer : MonoBehaviour
                 if (_Step != StepStatus.FadingIn && act.Sound == SoundEffectType.FADE_IN)
                 {
                     _Step = StepStatus.FadingIn;
+                    if (isNew) { _Audio.volume = 0f; }
                 }
                 else if (_Step != StepStatus.FadingOut && act.Sound == SoundEffectType.FADE_OUT)
                 {

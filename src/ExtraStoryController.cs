@@ -384,8 +384,8 @@ public class ExtraStoryController : AbstractVLSceneController
 		storyList = extraSelectDto.GetStoryList (selectGenreTab);
 		/* リストの中身が0の場合 */
 		int listCount = storyList.Count;
-		// Panels are hidden on an empty list, but CharaDetailDraw below still indexes the list
-		// with selectStory and would throw on an empty one.
+		// Panels are hidden on an empty list. CharaDetailDraw below runs only while the detail view
+		// is shown.
 		if (listCount == 0) {
 			for (int i = 0; i < maxStoryCount; i++) {
 				GameObject panel = this.charaPanelList [i];
@@ -409,9 +409,7 @@ public class ExtraStoryController : AbstractVLSceneController
 					UISprite imageOrder = this.pmOrder [i];
 					UISprite imageInfo = this.pmInfo [i];
 					UISprite imageBuyOK = this.pmBuyOk [i];
-					// The slot is picked by no % 4, while LoadStoryAtlas fills slot i with story
-					// topNum + i. These agree only while topNum is a multiple of 4; for example,
-					// with topNum 1, story 4 reads slot 0, which holds story 1's atlas.
+					// The slot is picked by no % 4, the slot where LoadStoryAtlas puts story no.
 					imageChara.atlas = atlasStory [no % MAX_STORY_PANEL];
 					imageInfo.atlas = atlasStory [no % MAX_STORY_PANEL];
 
@@ -482,7 +480,9 @@ public class ExtraStoryController : AbstractVLSceneController
 				buttonMenu [i].spriteName = headerName;
 			}
 		}
-		this.CharaDetailDraw ();
+		if (this.panelCharaDetail.activeSelf) {
+			this.CharaDetailDraw ();
+		}
 	}
 
 	/// <summary>
@@ -500,7 +500,8 @@ public class ExtraStoryController : AbstractVLSceneController
 		VLLogUtil.Log(new object[] {"pos " + pos.x});
 
 		// Reloads only when the leftmost visible panel changes or a tab change resets atlasTopNo,
-		// so per-frame calls are cheap. It loads up to four atlases starting at topNum into slots 0..3.
+		// so per-frame calls are cheap. It loads up to four atlases starting at topNum, story n into
+		// slot n % 4.
 		if (topNum >= 0 && topNum != this.atlasTopNo) {
 			//　トップナンバーとアトラストップナンバーが違うならロードする
 			for (int i = 0; i < MAX_STORY_PANEL; i++) {
@@ -514,7 +515,7 @@ public class ExtraStoryController : AbstractVLSceneController
 
 
 
-					ChangStoryAtlas (atlasName, i);
+					ChangStoryAtlas (atlasName, (topNum + i) % MAX_STORY_PANEL);
 				}
 			}
 			this.atlasTopNo = topNum;
@@ -533,20 +534,17 @@ public class ExtraStoryController : AbstractVLSceneController
 	{
 		WWW www = new WWW (url);
 		yield return www;
-		// www is never null after construction, so only the assetBundle check can exit here. When
-		// the load fails, the error branch below is reached only if a bundle still exists.
 		if (www == null) {
-			yield break;
-		}
-		if (www.assetBundle == null) {
 			yield break;
 		}
 		if (www.error != null) {
 			// Resetting the stored version to 0 presumably makes the bundle download again.
-			// Execution then continues into the normal load path.
 			VLDlVersionPrefs.SetVersion (fileName, 0);
 			VLUserPrefs.InitErrorFlag = 1;
 			yield return www;
+		}
+		if (www.assetBundle == null) {
+			yield break;
 		}
 		// Instantiate asset bundle
 		AssetBundle bundle = www.assetBundle;
@@ -574,9 +572,6 @@ public class ExtraStoryController : AbstractVLSceneController
 		if (www == null) {
 			yield break;
 		}
-		if (www.assetBundle == null) {
-			yield break;
-		}
 		if (www.error != null) {
 			// The stored version is reset only after more than 10 errors, and the counter returns
 			// to 0 after a successful load.
@@ -586,6 +581,9 @@ public class ExtraStoryController : AbstractVLSceneController
 					0);
 			}
 			yield return www;
+		}
+		if (www.assetBundle == null) {
+			yield break;
 		}
 		// Instantiate asset bundle
 		AssetBundle bundle = www.assetBundle;
@@ -689,6 +687,8 @@ public class ExtraStoryController : AbstractVLSceneController
 				} else {
 					this.buttonCharaPrice [i].enabled = true;
 				}
+			} else {
+				this.buttonCharaPrice [i].enabled = true;
 			}
 		}
 		/* 背景とパネルは同じアトラス */
@@ -703,13 +703,12 @@ public class ExtraStoryController : AbstractVLSceneController
 	/// <param name="no">No.</param>
 	private IVLExtraGenre getGenreType (int no)
 	{
-		// Tab 0 maps to All and tab 1 maps to Popular, the reverse of the constant names. The menu
-		// sprites in buttonMenuImageName follow this index order.
+		// The menu sprites in buttonMenuImageName follow this index order.
 		switch (no) {
 		case GENRE_POPULAR:
-			return VLExtraGenre.All;
-		case GENRE_ALL:
 			return VLExtraGenre.Popular;
+		case GENRE_ALL:
+			return VLExtraGenre.All;
 		case GENRE_SPECIAL:
 			return VLExtraGenre.Sub1;
 		case GENRE_EYE:

@@ -17,9 +17,9 @@ public class FullWebViewController : AbstractVLSceneController
         if (VLWebViewPrefs.FullWebViewUrl.Equals(string.Empty)) {
             VLLogUtil.Log("NotInsertFullWebViewUrlError: Please Insert FullWebView URL for " +
                 "VLWebViewPref.FullWebViewUrl before Trans this Scene.");
-            // Setup below still runs after MoveScene is called here, because OnAwake does not
-            // return.
+            // No web view is set up for the scene that is left.
             this.MoveScene(VLScene.Attention);
+            return;
         }
         fullWebViewPanel = GameObject.Find(FullWebViewPanelName);
         LoadingFullWebView = (GameObject)GameObject.Instantiate(
@@ -32,6 +32,9 @@ public class FullWebViewController : AbstractVLSceneController
     }
     protected override void OnStart ()
     {
+        if (webViewTypeFull == null) {
+            return;
+        }
         webViewTypeFull.SendMessage ("SendCreateWebView");
         webViewTypeFull.SendMessage ("SendSetWebViewUrl", VLWebViewPrefs.FullWebViewUrl);
         webViewTypeFull.SendMessage ("SendSetWebViewVisible", true);

@@ -38,7 +38,7 @@ class NHistoryDialog : MonoBehaviour
 
     // OnGUI で表示するラベルの領域
     private Rect _LabelRect;
-    private bool _IsSwiped = true;
+    private bool _IsSwiped = false;
 
     private float _Y
     {
@@ -229,6 +229,11 @@ class NHistoryDialog : MonoBehaviour
         {
             OnClose();
         }
+        else
+        {
+            // 次のドラッグでまためくれる
+            _IsSwiped = false;
+        }
     }
 
     /// <summary>
@@ -242,7 +247,7 @@ class NHistoryDialog : MonoBehaviour
         _IsSwiped = true;
 
         // 前と次へ
-        if (delta.x > -5.0f) OnPrevious();
-        if (delta.x < 5.0f) OnNext();
+        if (delta.x > 5.0f) OnPrevious();
+        if (delta.x < -5.0f) OnNext();
     }
 }

@@ -135,14 +135,14 @@ internal class TextureManager {
                 temp.height * 2
             );
             if (up != null) {
-                // SetPixels counts rows from the bottom, so up fills rows 0 to height-1 and down
-                // fills the rows above.
-                result.SetPixels(0, 0, temp.width, temp.height, up.GetPixels());
+                // SetPixels counts rows from the bottom, so up fills the rows from height upward and
+                // down fills rows 0 to height-1.
+                result.SetPixels(0, temp.height, temp.width, temp.height, up.GetPixels());
             }
             if (down != null) {
                 result.SetPixels(
                     0,
-                    temp.height,
+                    0,
                     temp.width,
                     temp.height,
                     down.GetPixels()
@@ -155,6 +155,7 @@ internal class TextureManager {
         } catch(System.Exception e) {
             Melvemex.Log.Singleton().Error = "TextureManager.MakeByVertical(): " +
                 e.Message;
+            result = null;
         }
         return result;
     }
@@ -194,6 +195,7 @@ internal class TextureManager {
         } catch(System.Exception e) {
             Melvemex.Log.Singleton().Error =
                 "TextureManager.MakeByHorizonal(): " + e.Message;
+            result = null;
         }
         return result;
     }

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 
 public struct UniWebViewMessage {
-    public UniWebViewMessage(string rawMessage) {
+    public UniWebViewMessage(string rawMessage) : this() {
         this.rawMessage = rawMessage;
 
         // A message without "://" gives fewer than two parts and is rejected below.

@@ -27,7 +27,7 @@ class VGuiLabel
 		float x = startRect.x;
 		float y = startRect.y;
 		// Every character takes a cell as wide as the font size.
-		int charsPerLine = (int)(startRect.width / textWidth);
+		int charsPerLine = Math.Max(1, (int)(startRect.width / textWidth));
 		int lines = str.Length / charsPerLine + 1;
 		int writedLine = 0;
 		float writedChar = 0.0f;
@@ -42,9 +42,9 @@ class VGuiLabel
 		} else if (style.alignment == TextAnchor.MiddleLeft) {
 			// GUI.Label draws each character top-left, so the block is shifted by hand to follow
 			// the style's vertical alignment.
-			y -= (startRect.height - (textHeight * lines)) / 2;
+			y += (startRect.height - (textHeight * lines)) / 2;
 		} else if (style.alignment == TextAnchor.LowerLeft) {
-			y -= startRect.height - (textHeight * lines);
+			y += startRect.height - (textHeight * lines);
 		}
 
 		GUIStyle narrowStyle = new GUIStyle(style);

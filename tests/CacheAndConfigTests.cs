@@ -107,12 +107,14 @@ public class CacheAndConfigTests
 		config.UserFirstName = "Kim";
 		config.IsClear = GameConfig.Tribool.FALSE;
 		GameConfig reply = GameConfig.Factory((Dictionary<string, object>)MiniJson.Deserialize(
-			"{\"next_scenario_id\":\"0002\",\"next_gstory_type_id\":\"s2\",\"clear_flag\":\"1\",\"return_view_name\":\"select\",\"first_name\":\"\"}"));
+			"{\"next_scenario_id\":\"0002\",\"next_gstory_type_id\":\"s2\",\"clear_flag\":\"1\",\"return_view_name\":\"select\",\"first_name\":\"\","
+			+ "\"secret_alert_flag\":\"1\",\"secret_alert_gstory_type_id\":\"s9\"}"));
 
 		config.Merge(reply);
 
 		Assert.Equal(("http://base/", "s1", "0001", "Kim"), (config.BaseUrl, config.GstoryTypeId, config.ScenarioId, config.UserFirstName));
 		Assert.Equal(("s2", "0002", "select"), (config.NextGstoryTypeId, config.NextScenarioId, config.ReturnViewId));
+		Assert.Equal((GameConfig.Tribool.TRUE, "s9"), (config.IsSecretAlert, config.SecretAlertGstoryTypeId));
 		Assert.Equal(GameConfig.Tribool.TRUE, config.IsClear);
 		Assert.Equal(GameConfig.DisplayFitCode.WIDTH, config.DisplayFit);
 

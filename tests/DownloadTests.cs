@@ -74,6 +74,23 @@ public class DownloadTests : IDisposable
 		Assert.Contains("chara_friend.png", _Download.LoadCurrentStory("1", "103").Resources.Keys);
 	}
 
+	[Fact]
+	public void A_preload_ending_after_a_play_check_keeps_the_play_check_s_status()
+	{
+		// The follow lookup answers, the downloads fail (1 s apart), so the preload is still running.
+		_Download.SetConfig(new GameConfig(true) { SrcBaseUrl = TestServer.Url + "missing/" });
+		ManualResetEvent done = new ManualResetEvent(false);
+		_Download.OnCheckedNextStory += config => done.Set();
+		_Download.PreDownloadStories("1", "101");
+		Thread.Sleep(300);
+
+		_Download.CheckNextStory("1", "101", null);
+		Assert.True(done.WaitOne(WAIT_MSEC));
+		Thread.Sleep(2500);
+
+		Assert.Equal(StoryDownload.DownloadStatus.None, _Download.Status);
+	}
+
 	/// <summary>No answer: the next in the list; an answer the data branches on: its branch; the last: clear.</summary>
 	[Theory]
 	[InlineData("101", null, "102", GameConfig.Tribool.FALSE, null)]

@@ -67,56 +67,66 @@ public class ExtraScreenTests : IDisposable
 	public void Job23_tabs_show_their_genre_s_panels_a_detail_view_the_tutorial_after_a_free_read_and_home()
 	{
 		VLExtraSelectPrefs.FreeReadFlag = "1";
-		VLExtraSelectPrefs.SelectStory = 2;
+		VLExtraSelectPrefs.SelectStory = 1;
 		ExtraSelectScene.Build();
 		EngineHost.Frames(2);
 
 		// Back from a free read: the tutorial over the last story's detail view, shown once.
 		Assert.True(Shown("ImageTuto"));
-		Assert.Equal("story_003_bg", Sprite("ImageDetailBg").Split('@')[0]);
+		Assert.Equal("story_001_bg", Sprite("ImageDetailBg").Split('@')[0]);
 		Assert.Equal("0", VLExtraSelectPrefs.FreeReadFlag);
 		Tap("ImageTuto");
 		Tap("ButtonReturn");
 		Assert.False(Shown("ImageTuto") || Shown("PanelCharaDetail"));
 		Assert.False(Shown("LoadingBg"));
 
-		// Tab 0 (All, by sort number), with each story's own atlas and the genre atlas for the order mark.
+		// Tab 0 (Popular, by ranking, under the ranking sprite), with each story's own atlas and the
+		// genre atlas for the order mark.
 		Assert.Equal("button_selects4_sort_rank_on@Atlas", Sprite("ButtonMenu0"));
-		Assert.Equal(new[] { "story_001", "story_002", "story_003" }, Panels());
-		Assert.Equal("story_002@ExtraStory002", Sprite("ButtonChara1"));
-		Assert.Equal("rank_2@DlExtraStory", Sprite("CharaPanel0/ImageOrder"));
+		Assert.Equal(new[] { "story_002", "story_001" }, Panels());
+		Assert.Equal("story_001@ExtraStory001", Sprite("ButtonChara1"));
+		Assert.Equal("rank_1@DlExtraStory", Sprite("CharaPanel0/ImageOrder"));
 		Assert.Equal("button_selects4_sort_special@DlExtraStory", Sprite("ButtonMenu2"));
 
-		// Tab 1 (Popular, by ranking); the empty tab 5 cannot be selected.
+		// Tab 1 (All, by sort number); the empty tab 5 cannot be selected.
 		Tap("ButtonMenu1");
 		Assert.Equal("button_selects4_sort_all_on@Atlas", Sprite("ButtonMenu1"));
-		Assert.Equal(new[] { "story_002", "story_001" }, Panels());
+		Assert.Equal(new[] { "story_001", "story_002", "story_003" }, Panels());
 		// A tab change loads the new tab's atlases.
 		EngineHost.Frames(2);
-		Assert.Equal("story_002@ExtraStory002", Sprite("ButtonChara0"));
+		Assert.Equal("story_001@ExtraStory001", Sprite("ButtonChara0"));
 		Tap("ButtonMenu5");
 		Assert.Equal("button_selects4_sort_event_cs@DlExtraStory", Sprite("ButtonMenu5"));
-		Assert.Equal(new[] { "story_002", "story_001" }, Panels());
+		Assert.Equal(new[] { "story_001", "story_002", "story_003" }, Panels());
 
+		// The last story's detail, closed, then a tab with fewer stories: nothing fails.
+		Tap("ButtonChara2");
+		Tap("ButtonReturn");
 		Tap("ButtonMenu0");
 		EngineHost.Frames(2);
+		Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("Error:"));
 		Tap("ButtonChara1");
 		Assert.True(Shown("PanelCharaDetail"));
 		Assert.Equal(1, VLExtraSelectPrefs.SelectStory);
-		Assert.Equal("story_002_bg@ExtraStory002", Sprite("ImageDetailBg"));
+		Assert.Equal("story_001_bg@ExtraStory001", Sprite("ImageDetailBg"));
 
 		Tap("ButtonHome");
 		Assert.Equal("Home", EngineHost.RequestedLevel);
 		Assert.False(Shown("ExtraStoryController"));
 	}
 
-	/// <summary>Fault mended: the detail view read the atlas slot selectStory / 4 instead of the panel's selectStory % 4.</summary>
+	/// <summary>Faults mended: the detail view read the atlas slot selectStory / 4 instead of the panel's
+	/// selectStory % 4, and a scroll to a leftmost panel that is no multiple of 4 loaded story n into another slot.</summary>
 	[Fact]
-	public void The_detail_view_takes_its_images_from_the_selected_story_s_atlas()
+	public void Panels_and_the_detail_view_take_their_images_from_the_story_s_own_atlas()
 	{
 		ExtraSelectScene.Build();
 		EngineHost.Frames(2);
+		Tap("ButtonMenu1");
+		GameObject.Find("ScrollView").transform.localPosition = new Vector3(-180f, 0f, 0f);
+		EngineHost.Frames(2);
 
+		Assert.Equal("story_002@ExtraStory002", Sprite("ButtonChara1"));
 		Tap("ButtonChara2");
 
 		Assert.Equal("story_003_bg@ExtraStory003", Sprite("ImageDetailBg"));
@@ -136,6 +146,7 @@ public class ExtraScreenTests : IDisposable
 			EngineHost.Frames(2);
 			string cgi = TestServer.Url + "cgi-bin/appli/";
 
+			Tap("ButtonMenu1");
 			Tap("ButtonChara0");
 			Tap("ButtonCharaPrice0");
 			Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=1", WebViewUrl("WebViewTypeDefault"));
@@ -147,6 +158,14 @@ public class ExtraScreenTests : IDisposable
 
 			Tap("ButtonAlbum1");
 			Assert.Equal(cgi + "appli_view_album.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
+
+			// After an unbuyable story's detail, the paid story's read button works again.
+			Tap("ButtonReturn");
+			Tap("ButtonChara2");
+			Tap("ButtonReturn");
+			Tap("ButtonChara1");
+			Tap("ButtonCharaPrice1");
+			Assert.Equal(cgi + "appli_view_chapter.cgi?dlap_uid=7&gstory_type_id=2", WebViewUrl("WebViewTypeDefault"));
 		} finally {
 			TestServer.Server.Cgis[path] = extraStory;
 		}
@@ -168,7 +187,7 @@ public class ExtraScreenTests : IDisposable
 			Tap("ButtonPrice0");
 			Assert.True(Shown("LoadingBg"));
 			Assert.Equal("PurchaseDialog", EngineHost.RequestedLevel);
-			Assert.Equal("extra_001", VLPurchasePrefs.ProductNumber);
+			Assert.Equal("extra_002", VLPurchasePrefs.ProductNumber);
 			int before = calls;
 			controller.SendMessage("CallBackPurchaseDialog", "OK");
 			Assert.Equal(before + 1, calls);
@@ -179,7 +198,7 @@ public class ExtraScreenTests : IDisposable
 			Assert.Equal(before + 2, calls);
 			Assert.False(Shown("LoadingBg"));
 			EngineHost.Step();
-			Assert.Equal(new[] { "story_001", "story_002", "story_003" }, Panels());
+			Assert.Equal(new[] { "story_002", "story_001" }, Panels());
 		} finally {
 			TestServer.Server.Cgis[path] = cgi;
 		}

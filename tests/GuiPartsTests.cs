@@ -72,14 +72,14 @@ public class GuiPartsTests
 	// Job 11
 	[Theory]
 	[InlineData("bg-b-a.png", 2, 1, "BR")]
-	[InlineData("bg+a+b.png", 1, 2, "RB")]
+	[InlineData("bg+a+b.png", 1, 2, "BR")]
 	public void TextureManager_joins_the_halves_the_image_name_lists(string name, int width, int height, string colours)
 	{
 		var t = (Texture2D)Call(NewTextureManager(), "Get", name);
 
 		Assert.NotNull(t);
 		Assert.Equal((width, height), (t.width, t.height));
-		// Rows count from the bottom: "bg+a+b" has a in row 0 and b above it.
+		// Rows count from the bottom: "bg+a+b" has a, the upper part, above b in row 0.
 		Assert.Equal(colours, Colours(t));
 		Assert.Equal(Path.GetFileNameWithoutExtension(name), t.name);
 	}

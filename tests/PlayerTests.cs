@@ -123,4 +123,24 @@ public class PlayerTests
 		Assert.False(p.Next());
 		Assert.False(p.Back());
 	}
+
+	[Fact]
+	public void A_choice_that_lands_on_another_selector_waits_for_that_choice()
+	{
+		Player p = Start(LibData.Convert(@"<GAME><SCENARIO><SCENARIO_NO>1</SCENARIO_NO><SELECT_BEGIN_NO>1</SELECT_BEGIN_NO>
+ <SELECT_A>Ask again</SELECT_A><SELECT_A_ID>2</SELECT_A_ID><SELECT_A_NO>1</SELECT_A_NO>
+ <TEXTS><TEXT><TEXT_NO>1</TEXT_NO><TEXT_TEXT>First question</TEXT_TEXT></TEXT></TEXTS></SCENARIO>
+<SCENARIO><SCENARIO_NO>2</SCENARIO_NO><SELECT_BEGIN_NO>1</SELECT_BEGIN_NO>
+ <SELECT_A>Yes</SELECT_A><SELECT_A_NO>2</SELECT_A_NO><SELECT_B>No</SELECT_B><SELECT_B_NO>2</SELECT_B_NO>
+ <TEXTS><TEXT><TEXT_NO>1</TEXT_NO><TEXT_BACKIMG>bg2.png</TEXT_BACKIMG></TEXT><TEXT><TEXT_NO>2</TEXT_NO><TEXT_TEXT>Done</TEXT_TEXT></TEXT></TEXTS></SCENARIO></GAME>"));
+		Assert.True(p.Next());
+
+		p.SelectChoice(0);
+
+		Assert.Equal(new[] { "Yes", "No" }, p.CurrentSelector.Units.Cast<ArticleChoice>().Select(c => c.Text));
+		Assert.Equal("bg2.png", p.CurrentImages[(int)FarType.BACKGROUND].Name);
+		Assert.False(p.Next());
+		p.SelectChoice(1);
+		Assert.Equal("|Done", Text(p));
+	}
 }

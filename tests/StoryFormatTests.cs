@@ -101,6 +101,18 @@ public class StoryFormatTests
 		Assert.Equal(Bg, back.Resources["bg1.png"].Data);
 	}
 
+	[Fact]
+	public void CipherLoader_Encode_leaves_the_callers_bytes_as_they_were()
+	{
+		byte[] plain = Encoding.ASCII.GetBytes("VS4J plain package");
+		var file = new MemoryStream();
+
+		Assert.True(new CipherLoader().Encode(file, plain));
+
+		Assert.Equal("VS4J plain package", Encoding.ASCII.GetString(plain));
+		Assert.Equal(plain, new CipherLoader().Decode(new MemoryStream(file.ToArray())));
+	}
+
 	[Theory]
 	[InlineData("unknown header")]
 	[InlineData("empty")]
@@ -109,7 +121,6 @@ public class StoryFormatTests
 	[InlineData("story without title")]
 	[InlineData("two sheets numbered 1")]
 	[InlineData("two resources of one name")]
-	[InlineData("text without text")]
 	[InlineData("VS4C of garbage")]
 	public void TryLoad_gives_null_for_a_broken_package(string kind)
 	{
@@ -126,10 +137,6 @@ public class StoryFormatTests
 				"{\"title\":\"T\",\"sheets\":[{\"number\":1,\"units\":[]},{\"number\":1,\"units\":[]}]}");
 			break;
 		case "two resources of one name": bytes = LibData.Pack("VS4J", "index.json", good, ("a.png", Bg), ("a.png", Bg)); break;
-		case "text without text":
-			bytes = LibData.Pack("VS4X", "index.xml",
-				"<GAME><SCENARIO><SCENARIO_NO>1</SCENARIO_NO><TEXTS><TEXT><TEXT_NO>1</TEXT_NO></TEXT></TEXTS></SCENARIO></GAME>");
-			break;
 		default: bytes = Encoding.ASCII.GetBytes("VS4C12345678").Concat(BitConverter.GetBytes(4)).Concat(new byte[] { 9, 9, 9, 9 }).ToArray(); break;
 		}
 
@@ -169,6 +176,13 @@ public class StoryFormatTests
 			selector.Units.Cast<ArticleChoice>().Select(c => c.Text + ":" + c.Point + ":" + c.ToLabel + ":" + c.ToNextSheet));
 		var end = (ActJump)blocks[2].Units.OfType<ArticlePiece>().Last().Units.Single();
 		Assert.Equal(SwitchType.END, end.Switch);
+
+		// A text node with an image and no text gives its block the image and no text piece.
+		VStory4 imageOnly = LibData.Convert("<GAME><SCENARIO><SCENARIO_NO>1</SCENARIO_NO><TEXTS><TEXT><TEXT_NO>1</TEXT_NO>"
+			+ "<TEXT_BACKIMG>bg1.png</TEXT_BACKIMG></TEXT></TEXTS></SCENARIO></GAME>");
+		Unit block = imageOnly.Sheets[1].Units.Single();
+		Assert.Equal("bg1.png", block.Units.OfType<ArticleImage>().Single().Name);
+		Assert.Empty(block.Units.OfType<ArticlePiece>());
 	}
 
 	[Theory]
@@ -210,6 +224,10 @@ public class StoryFormatTests
 			Assert.Contains("\"article\":\"" + kind + "\"", all);
 		foreach (string kind in new[] { "fix", "move", "shake", "swap", "far", "effect", "particles", "jump" })
 			Assert.Contains("\"act\":\"" + kind + "\"", all);
+
+		// A fix without scale entries keeps scale 0.
+		var fix = (ActFix)Unit.Parse(new Dictionary<string, object> { { "act", "fix" }, { "origin", "LEFT" }, { "far", "FRONT" } });
+		Assert.Equal((AnchorType.LEFT, FarType.FRONT, 0f, 0f), (fix.Origin, fix.Far, fix.WidthScale, fix.HeightScale));
 
 		VStory4 story = LibData.Convert(effects);
 		foreach (string name in new[] { "acc.png", "acc2.png", "drop.png", "l.png", "extra.png" })

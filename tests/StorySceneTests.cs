@@ -106,7 +106,7 @@ public class StorySceneTests : IDisposable
 		Until(() => Line("ngui") == "-");
 
 		Assert.Equal("BACKGROUND=bg_forest, BASE_C=chara_guide", Line("layers"));
-		Assert.Equal("main bgm_forest (volume 1.00), sub -", Line("sound"));
+		Until(() => Line("sound") == "main bgm_forest (volume 1.00), sub -");
 		TapUntil(Text("The forest is quiet this morning."));
 	}
 
@@ -191,6 +191,12 @@ public class StorySceneTests : IDisposable
 		Send("MenuButton", "OnClick");
 		Send("MenuHistory", "OnClick");
 		Assert.Equal("history \" / A guide waits where the path splits.\" [HistoryPrevious] [HistoryClose]", Line("ngui"));
+		// A drag to the right turns back one page, one page a drag.
+		Send("HistoryDialog", "OnDrag", new Vector2(20f, 0f));
+		Send("HistoryDialog", "OnDrag", new Vector2(20f, 0f));
+		Assert.Equal("history \" / The forest is quiet this morning.\" [HistoryNext] [HistoryClose]", Line("ngui"));
+		Send("HistoryDialog", "OnPress", false);
+		Send("HistoryDialog", "OnDrag", new Vector2(-20f, 0f));
 		Send("HistoryPrevious", "OnClick");
 		Assert.Equal("history \" / The forest is quiet this morning.\" [HistoryNext] [HistoryClose]", Line("ngui"));
 		Send("HistoryDialog", "OnPress", true);

@@ -86,11 +86,10 @@ namespace Calbezo4a {
 		}
 
 		/// <summary>
-		/// Needs data[3] and data[4], yet only three bytes are checked. The header is skipped as
-		/// five bytes plus data[3] more.
+		/// The header is skipped as five bytes plus data[3] more.
 		/// </summary>
 		public bool LoadBinaryXml(System.Text.Encoding charset, byte[] data) {
-			if (data == null || data.Length < 3) {
+			if (data == null || data.Length < 5) {
 				return false;
 			}
 			Charset = charset;
@@ -106,7 +105,7 @@ namespace Calbezo4a {
 						List<byte> strbytes = new List<byte>();
 						// Reads up to a zero byte or the end of data. The index is left on the
 						// zero, and the loop's ++ steps past it.
-						while (data[index] != 0) {
+						while (index < data.Length && data[index] != 0) {
 							strbytes.Add(data[index++]);
 							if (index >= data.Length) break;
 						}

@@ -260,24 +260,26 @@ namespace Calbezo4a
 		 */
 		public bool Save(string path)
 		{
+			ByteWriter writer = null;
 			try {
 				string dir = System.IO.Path.GetDirectoryName(path);
 				System.IO.Directory.CreateDirectory(dir);
 
 				// The file layout is a version byte, then the length-prefixed XML, then repeated
 				// records of size, 10-byte name and data.
-				ByteWriter writer = new ByteWriter(Charset, new BinaryWriter(System.IO.File.Open(path, System.IO.FileMode.Create)));
+				writer = new ByteWriter(Charset, new BinaryWriter(System.IO.File.Open(path, System.IO.FileMode.Create)));
 
 				// バージョンを書く
 				writer.WriteByte(1);
 				PackBinaryXml(writer);
 				PackResources(writer);
 
-				// Any exception before Close leaves the file handle open and a partial file on
-				// disk.
+				// An exception before Close closes the file in the catch below, leaving a partial file
+				// on disk.
 				writer.Close();
 
 			} catch (Exception e) {
+				if (writer != null) writer.Close();
 				_Log.Error = "Save(): " + e.Message + "\n" + e.StackTrace;
 				return false;
 			}

@@ -42,13 +42,12 @@ namespace Cyvanor
             this.Far = Unit.EnumParse<FarType>(d, FAR_KEY);
 
             float scale = 0f;
-            // The scale keys are read with the indexer, so a hash that lacks them throws;
-            // unparsable values keep 0.
-            if (float.TryParse(d[WIDTH_SCALE].ToString(), out scale))
+            // Missing or unparsable scale values keep 0.
+            if (d.ContainsKey(WIDTH_SCALE) && float.TryParse(d[WIDTH_SCALE].ToString(), out scale))
             {
                 this.WidthScale = scale;
             }
-            if (float.TryParse(d[HEIGHT_SCALE].ToString(), out scale))
+            if (d.ContainsKey(HEIGHT_SCALE) && float.TryParse(d[HEIGHT_SCALE].ToString(), out scale))
             {
                 this.HeightScale = scale;
             }

@@ -624,10 +624,9 @@ namespace Cyvanor
             }
 
             string n4 = ParseString(node, "text_text");
-            // If text_text is absent, n4 is null and Split throws; LoadXml then catches it and the
-            // whole load fails. Empty pieces are dropped, so "A[NEXT][NEXT]B" gives two lines, l0
-            // and l1.
-            var lines = n4.Split(new string[] { "[NEXT]" }, StringSplitOptions.RemoveEmptyEntries);
+            // A node without text_text gives no text pieces. Empty pieces are dropped, so
+            // "A[NEXT][NEXT]B" gives two lines, l0 and l1.
+            var lines = (n4 ?? string.Empty).Split(new string[] { "[NEXT]" }, StringSplitOptions.RemoveEmptyEntries);
 
             int i = 0;
             foreach (var line in lines)

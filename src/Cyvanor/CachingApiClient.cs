@@ -184,17 +184,20 @@ namespace Cyvanor
 
             try
             {
-                //リクエスト中もしくはキャッシュがレデイなら何もしない
-                var status = GetStatus(item.Name);
-                if (
-                    status == CacheStatus.Ready ||
-                    status == CacheStatus.Requesting
-                    )
+                lock (_StatusTable)
                 {
-                    return;
+                    //リクエスト中もしくはキャッシュがレデイなら何もしない
+                    var status = GetStatus(item.Name);
+                    if (
+                        status == CacheStatus.Ready ||
+                        status == CacheStatus.Requesting
+                        )
+                    {
+                        return;
+                    }
+                    //ダウンロード中状態にする
+                    SetStatus(item.Name, CacheStatus.Requesting);
                 }
-                //ダウンロード中状態にする
-                SetStatus(item.Name, CacheStatus.Requesting);
                 _Log.Info = "CachingApiClient.WorkRequest()[start]: url=" + item.Url;
 
                 //tcp接続

@@ -136,7 +136,7 @@ namespace Cyvanor
 				//バイト数
 				bw.Write(srcLength);
 				//XOR
-				bytes = filterXor(bytes, filterBytes);
+				bytes = filterXor((byte[])bytes.Clone(), filterBytes);
 				
                 //XORしたデータを出力
                 bw.Write(bytes);

@@ -56,7 +56,7 @@ namespace Cyvanor
         {
             FileStream source = null;
             try {
-                source = new FileStream(path, FileMode.Open);
+                source = new FileStream(path, FileMode.Open, FileAccess.Read);
                 // The inner TryLoad closes the reader and, with it, this stream, so the Close in
                 // finally runs on a stream that is already closed.
                 return TryLoad(source);

@@ -171,7 +171,6 @@ namespace Cyvanor
             CurrentCamera = null;
             CurrentText = null;
             CurrentMovie = null;
-            NeedToClean = false;
         }
 
         /// <summary>
@@ -186,6 +185,8 @@ namespace Cyvanor
                 if (CurrentSelector != null) return false;
                 if (CurrentSheet == null || _HeadPointer == null) Status = StatusType.None;
                 if (Status == StatusType.None || Status == StatusType.Finished) return false;
+                // Set again below when this step enters another sheet.
+                NeedToClean = false;
                 // The index moves first. When it runs past the recorded history, a new piece is
                 // pulled and appended.
                 _HistoryUnitIndex++;
@@ -473,6 +474,8 @@ namespace Cyvanor
                 // number is a 0-based index into the selector's units. An out-of-range index or a
                 // unit that is not an ArticleChoice throws, and the catch below sets Error.
                 ArticleChoice choice = CurrentSelector.Units[number] as ArticleChoice;
+                // Cleared before the jump, so a selector in the target piece stays pending.
+                CurrentSelector = null;
                 string label = CurrentSheet.Number.ToString();
                 // The key is the sheet number and the value is the 1-based choice, e.g. the second
                 // choice on sheet 4 gives "4" → "2". Only the first choice made on a sheet is
@@ -487,9 +490,7 @@ namespace Cyvanor
                 Log.Singleton().Error = "Player.SelectChoice(): " + ex.Message + "@ " + ex.StackTrace;
                 Status = StatusType.Error;
                 CurrentSheet = null;
-            }
-            finally {
-                // Cleared even on failure, so Next and Back are not left blocked.
+                // Cleared on failure too, so Next and Back are not left blocked.
                 CurrentSelector = null;
             }
         }

@@ -68,6 +68,7 @@ namespace Cyvanor {
 				string id = Path.GetFileNameWithoutExtension(path);
 				BinaryReader br = new BinaryReader(File.Open(path, FileMode.Open));
 				byte[] bytes = br.ReadBytes((int) fi.Length);
+				br.Close();
 				if (_CachingApi.Save(GetCurrentCacheName(id), bytes)) {
 					return id;
 				}
@@ -170,7 +171,7 @@ namespace Cyvanor {
 				}
 				if (hash == null) {
 					_Log.Error = "PreDownloadStories(): No follow scenarios";
-					Status = DownloadStatus.Error;
+					if (Status == DownloadStatus.DoingPreload) Status = DownloadStatus.Error;
 					return;
 				}
 				Queue<string> nexts = new Queue<string>();
@@ -198,8 +199,9 @@ namespace Cyvanor {
 						continue;
 					}
 				}
-				// Leftover URLs, from running out of retries or from a Status change, end as
-				// Error.
+				// A Status set meanwhile by another request is kept. Leftover URLs, from running out
+				// of retries, end as Error.
+				if (Status != DownloadStatus.DoingPreload) return;
 				if (nexts.Count == 0) {
 					Status = DownloadStatus.None;
 				} else {

@@ -190,7 +190,7 @@ namespace Cyvanor
             try
             {
                 Resource answer = new Resource();
-                fs = new FileStream(path, FileMode.Open);
+                fs = new FileStream(path, FileMode.Open, FileAccess.Read);
                 answer.Data = new byte[fs.Length];
                 fs.Read(answer.Data, 0, (int)fs.Length);
                 // Name keeps only the file name. Ext is the extension without its dot.

@@ -454,7 +454,7 @@ namespace Melvemex
             }
             if (c.IsSecretAlert == Tribool.TRUE)
             {
-                SecretAlertGstoryTypeId = c.GstoryTypeId;
+                SecretAlertGstoryTypeId = c.SecretAlertGstoryTypeId;
             }
             if (c.IsEndTipsDisplay != Tribool.NONE)
             {
