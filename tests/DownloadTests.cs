@@ -77,8 +77,8 @@ public class DownloadTests : IDisposable
 	[Fact]
 	public void A_preload_ending_after_a_play_check_keeps_the_play_check_s_status()
 	{
-		// The follow lookup answers, the downloads fail (1 s apart), so the preload is still running.
-		_Download.SetConfig(new GameConfig(true) { SrcBaseUrl = TestServer.Url + "missing/" });
+		// The follow lookup answers, the downloads fail (404, 1 s apart), so the preload is still running.
+		_Download.SetConfig(new GameConfig(true) { SrcBaseUrl = TestServer.Url + "missing?" });
 		ManualResetEvent done = new ManualResetEvent(false);
 		_Download.OnCheckedNextStory += config => done.Set();
 		_Download.PreDownloadStories("1", "101");

@@ -124,7 +124,7 @@ public class ExtraScreenTests : IDisposable
 		EngineHost.Frames(2);
 		Tap("ButtonMenu1");
 		GameObject.Find("ScrollView").transform.localPosition = new Vector3(-180f, 0f, 0f);
-		EngineHost.Frames(2);
+		EngineHost.Frames(3);
 
 		Assert.Equal("story_002@ExtraStory002", Sprite("ButtonChara1"));
 		Tap("ButtonChara2");
