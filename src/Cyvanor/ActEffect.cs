@@ -30,14 +30,14 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActEffect acrt = new ActEffect
+            ActEffect act = new ActEffect
             {
                 Image = Unit.EnumParse<ImageEffectType>(d, IMAGE_KEY),
                 Sound = Unit.EnumParse<SoundEffectType>(d, SOUND_KEY),
                 Device = Unit.EnumParse<DeviceEffectType>(d, DEVICE_KEY),
                 Text = Unit.EnumParse<TextEffectType>(d, TEXT_KEY),
             };
-            return acrt;
+            return act;
         }
         public override string ToTitle()
         {
@@ -48,8 +48,7 @@ namespace Cyvanor
         /// </summary>
         public override Dictionary<string, object> ToHash()
         {
-            Dictionary<string, object> hash;
-            hash = new Dictionary<string, object>();
+            Dictionary<string, object> hash = new Dictionary<string, object>();
             hash.Add(ACT_KEY, CLASS_NAME);
 
             if (this.Image != ImageEffectType.NONE)

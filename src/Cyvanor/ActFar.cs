@@ -21,11 +21,11 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActFar acrt = new ActFar
+            ActFar act = new ActFar
             {
                 Far = Unit.EnumParse<TinyFarType>(d, FAR_KEY),
             };
-            return acrt;
+            return act;
         }
 
         public override string ToTitle()

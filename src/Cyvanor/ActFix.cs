@@ -29,10 +29,10 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActFix acrt = new ActFix();
+            ActFix act = new ActFix();
             // Both origin and far are required; without them the whole command is rejected.
-            if (!acrt.Retrieve(d)) { return null; }
-            return acrt;
+            if (!act.Retrieve(d)) { return null; }
+            return act;
         }
         protected bool Retrieve(Dictionary<string, object> d)
         {

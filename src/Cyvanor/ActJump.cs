@@ -26,13 +26,13 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActJump acrt = new ActJump
+            ActJump act = new ActJump
             {
                 Switch = Unit.EnumParse<SwitchType>(d, SWITCH_KEY),
                 ToSheet = Unit.IntParse(d, SHEET_KEY),
                 ToLabel = Unit.StringParse(d, LABEL_KEY),
             };
-            return acrt;
+            return act;
         }
         public override string ToTitle()
         {

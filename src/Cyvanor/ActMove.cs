@@ -21,10 +21,10 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActMove acrt = new ActMove();
-            if (!acrt.Retrieve(d)) { return null; }
-            acrt.Destination = Unit.EnumParse<AnchorType>(d, DESTINATION_KEY);
-            return acrt;
+            ActMove act = new ActMove();
+            if (!act.Retrieve(d)) { return null; }
+            act.Destination = Unit.EnumParse<AnchorType>(d, DESTINATION_KEY);
+            return act;
         }
         public override string ToTitle()
         {

@@ -30,7 +30,7 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActParticles acrt = new ActParticles
+            ActParticles act = new ActParticles
             {
                 Type = Unit.EnumParse<ParticleType>(d, TYPE_KEY),
                 Volume = Unit.FloatParse(d, VOLUME_KEY),
@@ -38,7 +38,7 @@ namespace Cyvanor
                 Size = Unit.FloatParse(d, SIZE_KEY),
                 Far = Unit.EnumParse<TinyFarType>(d, FAR_KEY),
             };
-            return acrt;
+            return act;
         }
         public override string ToTitle()
         {

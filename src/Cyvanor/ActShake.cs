@@ -18,10 +18,10 @@ namespace Cyvanor
             if (!d.ContainsKey(ACT_KEY)) { return null; }
             if (d[ACT_KEY].ToString() != CLASS_NAME) { return null; }
 
-            ActShake acrt = new ActShake();
-            if (!acrt.Retrieve(d)) { return null; }
-            acrt.Direction = Unit.EnumParse<DirectionType>(d, DIRECTION_KEY);
-            return acrt;
+            ActShake act = new ActShake();
+            if (!act.Retrieve(d)) { return null; }
+            act.Direction = Unit.EnumParse<DirectionType>(d, DIRECTION_KEY);
+            return act;
         }
         public override string ToTitle()
         {
