@@ -20,15 +20,15 @@ namespace Cyvanor
             return LoadXml(doc);
         }
 
-        public bool LoadXml(string context)
+        public bool LoadXml(string xml)
         {
             // The string is encoded as UTF-8 bytes, so an XML declaration naming another encoding
             // may make Load reject it or read it wrongly.
-            using (var destream = new MemoryStream(Encoding.UTF8.GetBytes(context)))
+            using (var stream = new MemoryStream(Encoding.UTF8.GetBytes(xml)))
             {
                 var doc = new XmlDocument();
                 doc.XmlResolver = null;
-                doc.Load(destream);
+                doc.Load(stream);
                 return LoadXml(doc);
             }
         }
@@ -59,9 +59,9 @@ namespace Cyvanor
                         // generate SELECTOR implicitly
                         if (selector != null && selector.BeginLabel == block.Label)
                         {
-                            var particle = new ArticlePiece { Label = block.Label + ".selector" };
-                            particle.UnitsAdd(selector);
-                            block.UnitsAdd(particle);
+                            var piece = new ArticlePiece { Label = block.Label + ".selector" };
+                            piece.UnitsAdd(selector);
+                            block.UnitsAdd(piece);
                         }
 
                         // The closing pass runs last so the ".after" and ".end" pieces follow the
@@ -104,9 +104,8 @@ namespace Cyvanor
         {
             // The label is "t" plus text_no, e.g. "t5". A missing number gives "t0". Duplicate
             // numbers give duplicate labels, which selectors and jumps cannot tell apart.
-            int n = ParseInt(node, "text_no");
-            string l = "t" + n;
-            var block = new ArticleBlock { Label = l };
+            int number = ParseInt(node, "text_no");
+            var block = new ArticleBlock { Label = "t" + number };
             sheet.UnitsAdd(block);
             return block;
         }
@@ -115,7 +114,7 @@ namespace Cyvanor
         {
             // Up to eight choices, a to h. A letter with a missing or empty select_X text is
             // skipped, so gaps are allowed.
-            string[] tieds = new string[] { "a", "b", "c", "d", "e", "f", "g", "h" };
+            string[] letters = new string[] { "a", "b", "c", "d", "e", "f", "g", "h" };
 
             int begin_no = ParseInt(node, "select_begin_no");
             // 0 also results from a missing or non-numeric select_begin_no, so such a scenario has
@@ -127,9 +126,9 @@ namespace Cyvanor
             var selector = new ArticleSelector();
             selector.BeginLabel = "t" + begin_no;
 
-            for (int i = 0; i < tieds.Length; ++i)
+            for (int i = 0; i < letters.Length; ++i)
             {
-                string t = tieds[i];
+                string t = letters[i];
 
                 var choice = new ArticleChoice();
                 choice.Text = ParseString(node, "select_" + t);
@@ -174,140 +173,140 @@ namespace Cyvanor
             };
 
             // IMG SWAP
-            string n = ParseString(node, "text_change_class");
+            string changeClass = ParseString(node, "text_change_class");
             // With enableEffect false the whole image swap is skipped, including the ArticleImage
             // added for it. With no swap class set, the block is only a guard around the null
             // check inside.
-            if (n == null || enableEffect)
+            if (changeClass == null || enableEffect)
             {
-                if (n != null)
+                if (changeClass != null)
                 {
-                    string c = ParseString(node, "text_change_img");
-                    string s = ParseString(node, "text_change_speed");
+                    string changeImage = ParseString(node, "text_change_img");
+                    string changeSpeed = ParseString(node, "text_change_speed");
 
                     // BLINK_FAST
-                    int f = 5, b = 5;
-                    if (s == "BLINK_FAST")
+                    int mainFrame = 5, subFrame = 5;
+                    if (changeSpeed == "BLINK_FAST")
                     {
-                        f = 5; b = 5;
+                        mainFrame = 5; subFrame = 5;
                     }
-                    else if (s == "BLINK_MIDDLE")
+                    else if (changeSpeed == "BLINK_MIDDLE")
                     {
-                        f = 15; b = 15;
+                        mainFrame = 15; subFrame = 15;
                     }
-                    else if (s == "BLINK_SLOW")
+                    else if (changeSpeed == "BLINK_SLOW")
                     {
-                        f = 60; b = 60;
+                        mainFrame = 60; subFrame = 60;
                     }
                     // FLASH_FAST
-                    else if (s == "FLASH_FAST")
+                    else if (changeSpeed == "FLASH_FAST")
                     {
-                        f = 45; b = 5;
+                        mainFrame = 45; subFrame = 5;
                     }
-                    else if (s == "FLASH_MIDDLE")
+                    else if (changeSpeed == "FLASH_MIDDLE")
                     {
-                        f = 75; b = 22;
+                        mainFrame = 75; subFrame = 22;
                     }
-                    else if (s == "FLASH_SLOW")
+                    else if (changeSpeed == "FLASH_SLOW")
                     {
-                        f = 150; b = 60;
+                        mainFrame = 150; subFrame = 60;
                     }
 
-                    if (n == "BG_IMG")
+                    if (changeClass == "BG_IMG")
                     {
                         acts[FarType.BACKGROUND] = new ActSwap
                         {
                             Far = FarType.BACKGROUND,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                             WidthScale = 1.0f,
                         };
                     }
-                    else if (n == "ACCESSORY1")
+                    else if (changeClass == "ACCESSORY1")
                     {
                         acts[FarType.BACK] = new ActSwap
                         {
                             Far = FarType.BACK,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                             WidthScale = 1.0f,
                         };
                     }
-                    else if (n == "ACCESSORY2")
+                    else if (changeClass == "ACCESSORY2")
                     {
                         acts[FarType.FRONT] = new ActSwap
                         {
                             Far = FarType.FRONT,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                             WidthScale = 1.0f,
                         };
                     }
-                    else if (n == "CHARA_RIGHT")
+                    else if (changeClass == "CHARA_RIGHT")
                     {
                         acts[FarType.BASE_R] = new ActSwap
                         {
                             Far = FarType.BASE_R,
                             Origin = AnchorType.RIGHT,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                         };
                     }
-                    else if (n == "CHARA_LEFT")
+                    else if (changeClass == "CHARA_LEFT")
                     {
                         acts[FarType.BASE_C] = new ActSwap
                         {
                             Far = FarType.BASE_C,
                             Origin = AnchorType.CENTER,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                         };
                         acts[FarType.BASE_L] = new ActSwap
                         {
                             Far = FarType.BASE_L,
                             Origin = AnchorType.LEFT,
-                            SubName = c,
-                            MainFrame = f,
-                            SubFrame = b,
+                            SubName = changeImage,
+                            MainFrame = mainFrame,
+                            SubFrame = subFrame,
                             HeightScale = 1.0f,
                         };
                     }
 
                     // image for finalizer process.
-                    block.UnitsAdd(new ArticleImage { Name = c });
+                    block.UnitsAdd(new ArticleImage { Name = changeImage });
                 }
             }
 
             // IMG SCROLL
-            string t = ParseString(node, "text_scroll");
-            if (t != null)
+            string scroll = ParseString(node, "text_scroll");
+            if (scroll != null)
             {
                 var act = new ActMove { Far = FarType.BACKGROUND };
-                if (t == "L-R")
+                if (scroll == "L-R")
                 {
                     act.Origin = AnchorType.MORE_RIGHT;
                     act.Destination = AnchorType.MORE_LEFT;
                     act.HeightScale = 1.0f;
                     act.WidthScale = 2.0f;
                 }
-                else if (t == "R-L")
+                else if (scroll == "R-L")
                 {
                     act.Origin = AnchorType.MORE_LEFT;
                     act.Destination = AnchorType.MORE_RIGHT;
                     act.HeightScale = 1.0f;
                     act.WidthScale = 2.0f;
                 }
-                else if (t == "T-B")
+                else if (scroll == "T-B")
                 {
                     act.Origin = AnchorType.MORE_BOTTOM;
                     act.Destination = AnchorType.MORE_TOP;
@@ -316,7 +315,7 @@ namespace Cyvanor
                 }
                 // This is a separate if rather than else-if. A value that matches none of the four
                 // still yields an ActMove with default anchors and scales.
-                if (t == "B-T")
+                if (scroll == "B-T")
                 {
                     act.Origin = AnchorType.MORE_TOP;
                     act.Destination = AnchorType.MORE_BOTTOM;
@@ -338,14 +337,14 @@ namespace Cyvanor
             }
 
             // IMG VIVBE
-            string v = ParseString(node, "text_char_vive");
+            string charVive = ParseString(node, "text_char_vive");
             // Character shaking only applies in the effect pass. Shaking replaces any swap set for
             // the character slots above.
             if (!enableEffect)
             {
-                v = null;
+                charVive = null;
             }
-            if (v != null && v == "YES")
+            if (charVive != null && charVive == "YES")
             {
                 acts[FarType.BASE_L] = new ActShake {
                     Far = FarType.BASE_L,
@@ -375,13 +374,13 @@ namespace Cyvanor
             };
             foreach (var mapping in mappings)
             {
-                string n2 = ParseString(node, mapping.Value);
-                if (n2 == null)
+                string imageName = ParseString(node, mapping.Value);
+                if (imageName == null)
                 {
                     continue;
                 }
 
-                block.UnitsAdd(MakeArticleImage(n2, acts[mapping.Key]));
+                block.UnitsAdd(MakeArticleImage(imageName, acts[mapping.Key]));
             }
 
             // char
@@ -399,8 +398,8 @@ namespace Cyvanor
             if (count == 1)
             {
                 // Multi images and single depth.
-                var n3 = (l != null ? l : r);
-                block.UnitsAdd(MakeArticleImage(n3, acts[FarType.BASE_C]));
+                var charImage = (l != null ? l : r);
+                block.UnitsAdd(MakeArticleImage(charImage, acts[FarType.BASE_C]));
             }
             else if (count == 2)
             {
@@ -449,29 +448,29 @@ namespace Cyvanor
 
         private void GenerateSound(ArticleBlock block, XmlNode node)
         {
-            string n = ParseString(node, "text_voice");
-            if (n != null)
+            string voice = ParseString(node, "text_voice");
+            if (voice != null)
             {
-                string c = ParseString(node, "text_voice_change_mode");
-                var sound = new ArticleSound { Name = n };
+                string changeMode = ParseString(node, "text_voice_change_mode");
+                var sound = new ArticleSound { Name = voice };
                 // Voice uses the back channel and SE the front, so both can play in the same
                 // block.
                 sound.UnitsAdd(new ActFar { Far = TinyFarType.BACK });
-                if (c == "IN")
+                if (changeMode == "IN")
                 {
                     sound.UnitsAdd(new ActEffect { Sound = SoundEffectType.FADE_IN });
                 }
-                else if (c == "OUT")
+                else if (changeMode == "OUT")
                 {
                     sound.UnitsAdd(new ActEffect { Sound = SoundEffectType.FADE_OUT });
                 }
                 block.UnitsAdd(sound);
             }
 
-            string n2 = ParseString(node, "text_SE");
-            if (n2 != null)
+            string se = ParseString(node, "text_SE");
+            if (se != null)
             {
-                var sound = new ArticleSound { Name = n2 };
+                var sound = new ArticleSound { Name = se };
                 sound.UnitsAdd(new ActFar { Far = TinyFarType.FRONT });
                 block.UnitsAdd(sound);
             }
@@ -479,10 +478,10 @@ namespace Cyvanor
 
         private void GenerateMovie(ArticleBlock block, XmlNode node)
         {
-            string n = ParseString(node, "text_movie");
-            if (n != null)
+            string name = ParseString(node, "text_movie");
+            if (name != null)
             {
-                var movie = new ArticleMovie { Name = n };
+                var movie = new ArticleMovie { Name = name };
                 block.UnitsAdd(movie);
             }
         }
@@ -494,19 +493,19 @@ namespace Cyvanor
         /// </summary>
         private void GenerateCameraEffect(ArticleBlock block, XmlNode node, bool isFirst)
         {
-            string n = ParseString(node, "text_blind");
+            string blind = ParseString(node, "text_blind");
 
             if (isFirst)
             {
                 // IN
-                if (n != null)
+                if (blind != null)
                 {
                     var cam = new ArticleCamera();
-                    if (n == "IN")
+                    if (blind == "IN")
                     {
                         cam.UnitsAdd(new ActEffect { Image = ImageEffectType.SHUTTER_IN });
                     }
-                    else if (n == "FADE_IN")
+                    else if (blind == "FADE_IN")
                     {
                         cam.UnitsAdd(new ActEffect { Image = ImageEffectType.FADE_IN });
                     }
@@ -515,38 +514,38 @@ namespace Cyvanor
                     if (cam.Units.Count > 0)
                     {
                         // The opening piece has no label, unlike the ".after" and ".end" pieces.
-                        var particle = new ArticlePiece();
-                        particle.UnitsAdd(cam);
-                        block.UnitsAdd(particle);
+                        var piece = new ArticlePiece();
+                        piece.UnitsAdd(cam);
+                        block.UnitsAdd(piece);
                     }
                 }
 
                 // SPECIAL EFFECT
                 var cam2 = new ArticleCamera();
-                string n2 = ParseString(node, "text_flash");
-                if (n2 == "YES")
+                string flash = ParseString(node, "text_flash");
+                if (flash == "YES")
                 {
                     cam2.UnitsAdd(new ActEffect { Image = ImageEffectType.FLASH });
                 }
-                string n3 = ParseString(node, "text_device_vive");
-                if (n3 == "YES")
+                string deviceVive = ParseString(node, "text_device_vive");
+                if (deviceVive == "YES")
                 {
                     cam2.UnitsAdd(new ActEffect { Device = DeviceEffectType.VIBRATION });
                 }
-                string n4 = ParseString(node, "text_effect");
-                if (n4 == "SEPIA")
+                string effect = ParseString(node, "text_effect");
+                if (effect == "SEPIA")
                 {
                     cam2.UnitsAdd(new ActEffect { Image = ImageEffectType.SEPIA });
                 }
-                else if (n4 == "MONO")
+                else if (effect == "MONO")
                 {
                     cam2.UnitsAdd(new ActEffect { Image = ImageEffectType.GRAY });
                 }
-                else if (n4 == "NOISE")
+                else if (effect == "NOISE")
                 {
                     cam2.UnitsAdd(new ActEffect { Image = ImageEffectType.NOISE });
                 }
-                else if (n4 == "WRAP")
+                else if (effect == "WRAP")
                 {
                     cam2.UnitsAdd(new ActEffect { Image = ImageEffectType.TWIRL });
                 }
@@ -559,40 +558,40 @@ namespace Cyvanor
             else
             {
                 // OUT
-                var particle = new ArticlePiece { Label = block.Label + ".after" };
-                if (n != null)
+                var afterPiece = new ArticlePiece { Label = block.Label + ".after" };
+                if (blind != null)
                 {
                     var cam = new ArticleCamera();
-                    if (n == "OUT")
+                    if (blind == "OUT")
                     {
                         cam.UnitsAdd(new ActEffect { Image = ImageEffectType.SHUTTER_OUT });
                     }
-                    else if (n == "FADE_OUT")
+                    else if (blind == "FADE_OUT")
                     {
                         cam.UnitsAdd(new ActEffect { Image = ImageEffectType.FADE_OUT });
                     }
                     if (cam.Units.Count > 0)
                     {
-                        particle.UnitsAdd(cam);
+                        afterPiece.UnitsAdd(cam);
                     }
                 }
-                if (particle.Units.Count > 0)
+                if (afterPiece.Units.Count > 0)
                 {
-                    block.UnitsAdd(particle);
+                    block.UnitsAdd(afterPiece);
                 }
-                var particle2 = new ArticlePiece { Label = block.Label + ".end" };
+                var endPiece = new ArticlePiece { Label = block.Label + ".end" };
 
                 // END
-                string n5 = ParseString(node, "text_end");
+                string end = ParseString(node, "text_end");
                 // END is kept in its own ".end" piece so that it comes after any closing blind.
-                if (n5 == "YES")
+                if (end == "YES")
                 {
-                    particle2.UnitsAdd(new ActJump { Switch = SwitchType.END });
+                    endPiece.UnitsAdd(new ActJump { Switch = SwitchType.END });
                 }
 
-                if (particle2.Units.Count > 0)
+                if (endPiece.Units.Count > 0)
                 {
-                    block.UnitsAdd(particle2);
+                    block.UnitsAdd(endPiece);
                 }
             }
         }
@@ -601,38 +600,38 @@ namespace Cyvanor
         {
             // FULL mode adds only an empty ".full" piece and skips text_text entirely, so such a
             // node needs no text.
-            string n = ParseString(node, "text_mode"); ;
-            if (n == "FULL")
+            string mode = ParseString(node, "text_mode");
+            if (mode == "FULL")
             {
-                var act = new ArticlePiece { Label = block.Label + ".full" };
-                block.UnitsAdd(act);
+                var piece = new ArticlePiece { Label = block.Label + ".full" };
+                block.UnitsAdd(piece);
                 return;
             }
 
             bool big = false;
-            string n2 = ParseString(node, "text_size");
-            if (n2 == "BIG")
+            string size = ParseString(node, "text_size");
+            if (size == "BIG")
             {
                 big = true;
             }
 
             bool vive = false;
-            string n3 = ParseString(node, "text_str_vive");
-            if (n3 == "YES")
+            string strVive = ParseString(node, "text_str_vive");
+            if (strVive == "YES")
             {
                 vive = true;
             }
 
-            string n4 = ParseString(node, "text_text");
+            string textText = ParseString(node, "text_text");
             // A node without text_text gives no text pieces. Empty pieces are dropped, so
             // "A[NEXT][NEXT]B" gives two lines, l0 and l1.
-            var lines = (n4 ?? string.Empty).Split(new string[] { "[NEXT]" }, StringSplitOptions.RemoveEmptyEntries);
+            var lines = (textText ?? string.Empty).Split(new string[] { "[NEXT]" }, StringSplitOptions.RemoveEmptyEntries);
 
             int i = 0;
             foreach (var line in lines)
             {
                 // Lines are labelled from zero in source order, e.g. t3.l0 and t3.l1 for block t3.
-                var particle = new ArticlePiece { Label = block.Label + ".l" + i };
+                var piece = new ArticlePiece { Label = block.Label + ".l" + i };
 
                 var text = MakeArticleText(line);
                 if (enableEffect)
@@ -647,9 +646,9 @@ namespace Cyvanor
                     }
                 }
 
-                particle.UnitsAdd(text);
+                piece.UnitsAdd(text);
 
-                block.UnitsAdd(particle);
+                block.UnitsAdd(piece);
                 ++i;
             }
         }
@@ -777,8 +776,7 @@ namespace Cyvanor
                 {
                     particle.Speed = (float)DropSpeed.Normal / 100.0f;
                 }
-                // Drop uses a literal size of 1 rather than DropSize.
-                particle.Size = 1f;
+                particle.Size = DropSize;
             }
             else if (pt == ParticleType.SMOKE)
             {
@@ -806,7 +804,7 @@ namespace Cyvanor
                 {
                     particle.Speed = -(float)SmokeSpeed.Normal / 100.0f;
                 }
-                particle.Size = (float)SmokeSize;
+                particle.Size = SmokeSize;
             }
             else if (pt == ParticleType.RAIN)
             {
@@ -834,7 +832,7 @@ namespace Cyvanor
                 {
                     particle.Speed = (float)RainSpeed.Normal / 100.0f;
                 }
-                particle.Size = (float)RainSize;
+                particle.Size = RainSize;
             }
             else if (pt == ParticleType.FIRE)
             {
@@ -862,7 +860,7 @@ namespace Cyvanor
                 {
                     particle.Speed = -(float)FireSpeed.Normal / 100.0f;
                 }
-                particle.Size = (float)FireSize;
+                particle.Size = FireSize;
             }
             else if (pt == ParticleType.SPARK)
             {
@@ -890,7 +888,7 @@ namespace Cyvanor
                 {
                     particle.Speed = -(float)SparkSpeed.Normal / 100.0f;
                 }
-                particle.Size = (float)SparkSize;
+                particle.Size = SparkSize;
             }
 
             image.UnitsAdd(particle);
@@ -916,7 +914,7 @@ namespace Cyvanor
             }
             catch (Exception ex)
             {
-                Melvemex.Log.Singleton().Error = ("Adapter.SelectNodes(): " + ex.Message);
+                Melvemex.Log.Singleton().Error = "Adapter.SelectNodes(): " + ex.Message;
             }
             return result;
         }
