@@ -261,8 +261,8 @@ namespace Cyvanor
                 }
 
                 //ファイルが存在するか？
-                byte[] fic = LoadBytes(name);
-                if (fic != null)
+                byte[] bytes = LoadBytes(name);
+                if (bytes != null)
                 {
                     //準備完了状態にする
                     _StatusTable[name] = CacheStatus.Ready;
@@ -278,9 +278,9 @@ namespace Cyvanor
         /// 指定の名前でキャッシュを作成する。
         /// </summary>
         /// <param name="name"></param>
-        /// <param name="content"></param>
+        /// <param name="bytes"></param>
         /// <returns></returns>
-        public bool Save(string name, byte[] contextBytes)
+        public bool Save(string name, byte[] bytes)
         {
             FileStream fs = null;
             BinaryWriter bw = null;
@@ -288,7 +288,7 @@ namespace Cyvanor
             {
                 fs = System.IO.File.Open(GetPath(name), FileMode.Create);
                 bw = new System.IO.BinaryWriter(fs);
-                bw.Write(contextBytes);
+                bw.Write(bytes);
                 SetStatus(name, CacheStatus.Ready);
                 return true;
             }
@@ -316,8 +316,7 @@ namespace Cyvanor
 			{
 				return true;
 			}
-			var contextBytes = Encoding.UTF8.GetBytes(content);
-			return Save(name, contextBytes);
+			return Save(name, Encoding.UTF8.GetBytes(content));
 		}
 
         /// <summary>
@@ -336,8 +335,7 @@ namespace Cyvanor
                     return null;
                 }
 
-                var contextBytes = System.IO.File.ReadAllBytes(path);
-                return contextBytes;
+                return System.IO.File.ReadAllBytes(path);
             }
             catch (Exception e)
             {
@@ -358,8 +356,7 @@ namespace Cyvanor
 			{
 				return null;
 			}
-			var context = Encoding.UTF8.GetString(bytes);
-			return context;
+			return Encoding.UTF8.GetString(bytes);
 		}
 
 

@@ -27,11 +27,11 @@ namespace Cyvanor
         public VStory4 Story { get; private set; }
 
         // パッケージのヘッダとトップノードを定義します。
-        public const string HEADER_JSON = "VS4J";
         /// <summary>
         /// Headers must be exactly four characters, because PackageWriter.PushHeader writes four
         /// bytes and PackageReader.CheckHeader reads four.
         /// </summary>
+        public const string HEADER_JSON = "VS4J";
         public const string INDEX_JSON = "index.json";
         public const string HEADER_XML = "VS4X";
         public const string INDEX_XML = "index.xml";
@@ -109,9 +109,9 @@ namespace Cyvanor
                 // Encrypted package. The stream is handed over positioned just after its four
                 // header bytes. The decoded bytes go through a full TryLoad again, so they must
                 // start with their own header, and that call sets Header and Story.
-                if (reader.Header == "VS4C") {
-                    CipherLoader cl = new CipherLoader();
-                    byte[] buf = cl.Decode(stream);
+                if (reader.Header == CipherLoader.HEADER) {
+                    CipherLoader cipher = new CipherLoader();
+                    byte[] buf = cipher.Decode(stream);
                     return TryLoad(buf);
                 }
                 else if (reader.Header == HEADER_XML) Header = HeaderType.XML;
@@ -224,14 +224,14 @@ namespace Cyvanor
         {
             // まずVS4Jのバッファを作ります。
             PackageWriter writer = null;
-            MemoryStream bmem = null;
-            FileStream fmem = null;
+            MemoryStream memory = null;
+            FileStream file = null;
             try
             {
                 // The plain VS4J package is built in memory, and only its encrypted form reaches
                 // the file.
-                bmem = new MemoryStream();
-                writer = new PackageWriter(bmem);
+                memory = new MemoryStream();
+                writer = new PackageWriter(memory);
                 writer.PushHeader(HEADER_JSON);
                 string data = MiniJson.Serialize(Story.ToHash());
                 writer.Push(INDEX_JSON, data);
@@ -240,9 +240,9 @@ namespace Cyvanor
                     writer.Push(res.Name, res.Data);
                 }
                 // 暗号化に回ります。
-                fmem = File.Open(path, FileMode.Create);
-                CipherLoader cyf = new CipherLoader();
-                cyf.Encode(fmem, bmem.ToArray());
+                file = File.Open(path, FileMode.Create);
+                CipherLoader cipher = new CipherLoader();
+                cipher.Encode(file, memory.ToArray());
             }
             catch (Exception ex)
             {
@@ -250,9 +250,9 @@ namespace Cyvanor
             }
             finally
             {
-                if (bmem != null) bmem.Close();
+                if (memory != null) memory.Close();
                 if (writer != null) writer.Close();
-                if (fmem != null) fmem.Close();
+                if (file != null) file.Close();
             }
         }
 

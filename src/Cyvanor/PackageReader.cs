@@ -50,9 +50,9 @@ namespace Cyvanor
         {
             name = null;
             buffer = null;
-            byte[] boot;
-            if (!Take(out name, out boot)) return false;
-            buffer = CurrentEncoding.GetString(boot);
+            byte[] bytes;
+            if (!Take(out name, out bytes)) return false;
+            buffer = CurrentEncoding.GetString(bytes);
             return true;
         }
 
@@ -69,20 +69,20 @@ namespace Cyvanor
 
             try {
                 int stringSize, dataSize;
-                byte[] bootSize = ReadBytes(4);
+                byte[] bytes = ReadBytes(4);
                 // Fewer than four bytes left is treated as the normal end of the entries: it
                 // returns false and logs nothing.
-                if (bootSize == null || bootSize.Length < 4) return false;
-                stringSize = BitConverter.ToInt32(bootSize, 0);
+                if (bytes == null || bytes.Length < 4) return false;
+                stringSize = BitConverter.ToInt32(bytes, 0);
                 // If the stream ends early, ReadBytes returns what is left without throwing, so a
                 // cut-off name or buffer comes back shorter. A negative length makes it throw, and
                 // that is logged below.
-                bootSize = ReadBytes(stringSize);
-                name = CurrentEncoding.GetString(bootSize);
-                bootSize = ReadBytes(4);
+                bytes = ReadBytes(stringSize);
+                name = CurrentEncoding.GetString(bytes);
+                bytes = ReadBytes(4);
                 // If fewer than four bytes are left here, BitConverter throws ArgumentException,
                 // which the general catch logs before returning false.
-                dataSize = BitConverter.ToInt32(bootSize, 0);
+                dataSize = BitConverter.ToInt32(bytes, 0);
                 buffer = ReadBytes(dataSize);
                 return true;
             }

@@ -78,8 +78,7 @@ namespace Cyvanor {
 
 		public VStory4 LoadCurrentStory(byte[] bytes) {
 			Loader loader = new Loader();
-			VStory4 story = loader.TryLoad(bytes);
-			return story;
+			return loader.TryLoad(bytes);
 		}
 
 		public VStory4 LoadCurrentStory(string type, string id) {
@@ -127,7 +126,7 @@ namespace Cyvanor {
 				} else {
 					Status = DownloadStatus.Error;
 					if (OnError != null) {
-						GameError.Item e = GameError.Get(4002);
+						GameError.Item e = GameError.Get(GameError.DOWNLOAD_STORY);
 						e.Argument = new RetryDownloadInfo() {
 							TypeId = type,
 							ScenarioId = id
@@ -237,7 +236,7 @@ namespace Cyvanor {
 				if (Status != DownloadStatus.DoingNext) return;
 				Status = DownloadStatus.Error;
 				if (OnError != null) {
-					GameError.Item e = GameError.Get(4001);
+					GameError.Item e = GameError.Get(GameError.USER_PLAY_CHECK);
 					e.OnRetry += RetryCheckNextStory;
 					e.Argument = new RetryFollowInfo() {
 							TypeId = type,
