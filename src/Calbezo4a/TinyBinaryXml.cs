@@ -117,16 +117,15 @@ namespace Calbezo4a {
 						_NodeStack.Pop();
 					}
 				} else if (_LocalTokens.ContainsKey(t)) {
-					string tn = _LocalTokens[t];
-					XmlElement er = this.CreateElement(tn);
+					XmlElement element = this.CreateElement(_LocalTokens[t]);
 					if (_NodeStack.Count == 0) {
-						AppendChild(er);
-						_NodeStack.Push(er);
+						AppendChild(element);
+						_NodeStack.Push(element);
 					} else {
 						// Every element stays open until an END token, so nesting follows the
 						// order of tokens and ENDs.
-						_NodeStack.Peek().AppendChild(er);
-						_NodeStack.Push(er);
+						_NodeStack.Peek().AppendChild(element);
+						_NodeStack.Push(element);
 					}
 				}
 			}

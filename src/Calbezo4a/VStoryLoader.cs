@@ -145,8 +145,7 @@ namespace Calbezo4a
 			stream.Read(bytes, 0, (int)stream.Length);
 			stream.Close();
 
-			VStory story = Load(bytes);
-			return story;
+			return Load(bytes);
 		}
 
 		/**
@@ -183,11 +182,11 @@ namespace Calbezo4a
 					// tags; any extra choices are dropped silently.
 					for (int i = 0; i < sheet.Selector.Choices.Count && i < choice_chars.Length; i++) {
 						VStory.Choice choice = sheet.Selector.Choices[i];
-						string w = choice_chars[i];
-						AppendChildElement(scenario, "select_" + w, choice.Text);
-						AppendChildElement(scenario, "select_" + w + "_point", choice.Point.ToString());
-						AppendChildElement(scenario, "select_" + w + "_id", choice.NextTextNo.ToString());
-						AppendChildElement(scenario, "select_" + w + "_next_no", choice.NextSheetNo.ToString());
+						string letter = choice_chars[i];
+						AppendChildElement(scenario, "select_" + letter, choice.Text);
+						AppendChildElement(scenario, "select_" + letter + "_point", choice.Point.ToString());
+						AppendChildElement(scenario, "select_" + letter + "_id", choice.NextTextNo.ToString());
+						AppendChildElement(scenario, "select_" + letter + "_next_no", choice.NextSheetNo.ToString());
 					}
 				}
 
@@ -409,22 +408,22 @@ namespace Calbezo4a
 				// SELECTOR(choices)
 				VStory.Selector selector = new VStory.Selector();
 				string[] choice_chars = new string[] {"a", "b", "c", "d", "e", "f", "g", "h"};
-				foreach (string no in choice_chars) {
+				foreach (string letter in choice_chars) {
 					VStory.Choice choice = new VStory.Choice();
-					choice.NextTextNo = ParseInt(node, "select_" + no + "_id");
+					choice.NextTextNo = ParseInt(node, "select_" + letter + "_id");
 					// A missing or unparsable select_x_id reads as 0, so 0 cannot be used as a
 					// choice target and that letter is skipped.
 					if (choice.NextTextNo == 0) {
 						continue;	// no next id => invalid
 					}
-					choice.NextSheetNo = ParseInt(node, "select_" + no + "_next_no");
+					choice.NextSheetNo = ParseInt(node, "select_" + letter + "_next_no");
 					if (choice.NextSheetNo == 0) {
 						// With no per-choice next sheet, the choice falls back to the sheet's own
 						// next_no.
 						choice.NextSheetNo = sheet.NextNo;
 					}
-					choice.Text = ParseString(node, "select_" + no);
-					choice.Point = ParseInt(node, "select_" + no + "_point");
+					choice.Text = ParseString(node, "select_" + letter);
+					choice.Point = ParseInt(node, "select_" + letter + "_point");
 					selector.Choices.Add(choice);
 				}
 				selector.BeginNo = ParseInt(node, "select_begin_id");

@@ -303,8 +303,7 @@ namespace Calbezo4a
 		private string[] RemoveNewLineEntries(string[] lines)
 		{
 			string joint = String.Join("\n", lines);
-			string[] separated = joint.Split(new char[]{'\n', '\r'}, StringSplitOptions.RemoveEmptyEntries);
-			return separated.ToArray();
+			return joint.Split(new char[]{'\n', '\r'}, StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
 }

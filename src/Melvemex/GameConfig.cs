@@ -269,8 +269,7 @@ namespace Melvemex
         /// <returns></returns>
         public static GameConfig Factory(string jsonstr)
         {
-            GameConfig conf;
-            conf = new GameConfig();
+            GameConfig conf = new GameConfig();
             conf.Parse(jsonstr);
             return conf;
         }
@@ -337,8 +336,7 @@ namespace Melvemex
         /// <returns></returns>
         public static GameConfig Factory(Dictionary<string, object> dic)
         {
-            GameConfig conf;
-            conf = new GameConfig();
+            GameConfig conf = new GameConfig();
             CheckRemarketing(conf, dic);    // パースされる前に、リマーケの為の値を判定しておく
             conf.Parse(dic);
             return conf;
@@ -506,7 +504,7 @@ namespace Melvemex
             }
             d.Add(key, value == Tribool.TRUE ? "1" : "0");
         }
-        private void AssingToDictionary(Dictionary<string, object> d, string key, int value)
+        private void AssignToDictionary(Dictionary<string, object> d, string key, int value)
         {
             if (value < 0)
             {
