@@ -502,7 +502,7 @@ public class StoryHandler : AbstractVLSceneController
 		// ユーザの選択項目をストーリーDownloadへ伝える。
 		this._StoryDownload.CheckNextStory(this._Config.GstoryTypeId, this._Config.ScenarioId, this._Player.Choiced);
 		
-		this._Player.Destory();
+		this._Player.Destroy();
 		this.AssignStoryActParticles(null);
 		this._TextureManager.Clear();
 		this._Story = null;
@@ -832,7 +832,7 @@ public class StoryHandler : AbstractVLSceneController
 	private void Unload()
 	{
 		this._Story = null;
-		this._Player.Destory();
+		this._Player.Destroy();
 		// Runs with the player already destroyed, so the screen is reset from the player's empty
 		// state.
 		this.AssignStoryUnits();

@@ -413,7 +413,7 @@ namespace Cyvanor
         /// <summary>
         /// インスタンスを破棄します。
         /// </summary>
-        public void Destory()
+        public void Destroy()
         {
             _Story = null;
             CurrentSheet = null;
