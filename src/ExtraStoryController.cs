@@ -23,7 +23,7 @@ public class ExtraStoryController : AbstractVLSceneController
 	/** サブジャンル3タブ */
 	private const int GENRE_SEASON = 4;
 	/** サブジャンル4タブ */
-	private const int GENRE_IVENT = 5;
+	private const int GENRE_EVENT = 5;
 	/** 有料パネル取得用 */
 	private const int GENRE_BUY = 6;
 	private const int GENRE_GETWEB = 2;
@@ -243,10 +243,10 @@ public class ExtraStoryController : AbstractVLSceneController
 
 		// Tabs 2-5 take their sprite names from the downloaded genre images with the extension
 		// removed. Tabs 0, 1 and 6 keep the fixed names above.
-		buttonMenuImageName [2] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub1).GenreImageFileName);
-		buttonMenuImageName [3] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub2).GenreImageFileName);
-		buttonMenuImageName [4] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub3).GenreImageFileName);
-		buttonMenuImageName [5] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub4).GenreImageFileName);
+		buttonMenuImageName [GENRE_SPECIAL] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub1).GenreImageFileName);
+		buttonMenuImageName [GENRE_EYE] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub2).GenreImageFileName);
+		buttonMenuImageName [GENRE_SEASON] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub3).GenreImageFileName);
+		buttonMenuImageName [GENRE_EVENT] = System.IO.Path.GetFileNameWithoutExtension (extraSelectDto.GetGenreDto (VLExtraGenre.Sub4).GenreImageFileName);
 
 		for (int i = 0; i < maxStoryCount; i++) {
 			/** 以下ではそれぞれのパネルの子要素をGet */
@@ -255,7 +255,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			UISprite imageAlbum = panel.transform.Find (BUTTON_ALBUM).GetComponent<UISprite> ();
 			UISprite imagePrice = panel.transform.Find (BUTTON_PRICE).GetComponent<UISprite> ();
 			UISprite imageOrder = panel.transform.Find (IMAGE_ORDER).GetComponent<UISprite> ();
-			UISprite imageChareInfo = panel.transform.Find (BUTTON_CHARA_INFO).GetComponent<UISprite> ();
+			UISprite imageCharaInfo = panel.transform.Find (BUTTON_CHARA_INFO).GetComponent<UISprite> ();
 			UIButton buttonPrice = panel.transform.Find (BUTTON_PRICE).GetComponent<UIButton> ();
 			UISprite imageBuyOk = panel.transform.Find (imageBuyOkName).GetComponent<UISprite> ();
 			/** パネルを押して詳細画面に移るためのボタン */
@@ -268,7 +268,7 @@ public class ExtraStoryController : AbstractVLSceneController
 				VLExtraSelectPrefs.SelectStory = selectStory;
 				this.panelCharaDetail.SetActive (true);
 			});
-			UIButton buttonCharaInfo = imageChareInfo.transform.GetComponent<UIButton> ();
+			UIButton buttonCharaInfo = imageCharaInfo.transform.GetComponent<UIButton> ();
 			buttonCharaInfo.name = BUTTON_CHARA_INFO + i;
 			EventDelegate.Add (buttonCharaInfo.onClick, delegate {
 				/* This will access the name of the button */
@@ -283,11 +283,11 @@ public class ExtraStoryController : AbstractVLSceneController
 				/* This will access the name of the button */
 				string str = UIButton.current.name.Substring (BUTTON_ALBUM.Length);
 				selectStory = int.Parse (str);
-				IList<VLExtraSelectStoryDto> storyList1;
-				storyList1 = extraSelectDto.GetStoryList (selectGenreTab);
+				IList<VLExtraSelectStoryDto> tabStoryList;
+				tabStoryList = extraSelectDto.GetStoryList (selectGenreTab);
 				// The index comes from All-genre panel creation but is applied to the currently
 				// selected tab's list, so it is valid only while that list is at least as long.
-				VLExtraSelectStoryDto target = storyList1 [selectStory];
+				VLExtraSelectStoryDto target = tabStoryList [selectStory];
 				string type = target.GenreId;
 				VLScriptPrefs.GStoryTypeId = type;
 				/** ウェブビューを開く */
@@ -322,7 +322,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			});
 			pmChara.Add (imageChara);
 			pmAlbum.Add (imageAlbum);
-			pmInfo.Add (imageChareInfo);
+			pmInfo.Add (imageCharaInfo);
 			pmOrder.Add (imageOrder);
 			pmPrice.Add (imagePrice);
 			pmPriceButton.Add (buttonPrice);
@@ -340,7 +340,7 @@ public class ExtraStoryController : AbstractVLSceneController
 		/* Load Atlas */
 		string url = "file://" + Application.persistentDataPath
 			+ "/" + atlasGenreMasterName;
-		VLLogUtil.Log(new object[] {url});
+		VLLogUtil.Log(url);
 		base.StartCoroutine (LoadAtlas (url));
 		
 		// This is the path taken when returning from the reader. GStoryTypeId must parse as an
@@ -456,12 +456,12 @@ public class ExtraStoryController : AbstractVLSceneController
 			}
 			/** ボタン内の画像操作 */
 			for (int i = 0; i < MAX_MENU_BUTTON; i++) {
-				IVLExtraGenre genreId = getGenreType (i);
+				IVLExtraGenre genre = getGenreType (i);
 				IList<VLExtraSelectStoryDto> genreStoryList;
-				genreStoryList = extraSelectDto.GetStoryList (genreId);
+				genreStoryList = extraSelectDto.GetStoryList (genre);
 				string headerName = buttonMenuImageName [i];
 				/** 押したボタンを光らせるなどの処理 */
-				if (genreId == selectGenreTab) {
+				if (genre == selectGenreTab) {
 					// Sprite names are built by suffix: "_on" marks the selected tab and "_cs"
 					// marks an empty genre, so both can apply ("_on_cs"). The atlas must contain
 					// every combination.
@@ -472,7 +472,7 @@ public class ExtraStoryController : AbstractVLSceneController
 					headerName += "_cs";
 				}
 				// Only the four sub-genre tabs use sprites from the downloaded genre atlas.
-				if (1 < i && i < 6) {
+				if (GENRE_ALL < i && i < GENRE_BUY) {
 					buttonMenu [i].atlas = atlasGenreMaster;
 				} else {
 					buttonMenu [i].atlas = atlasMaster;
@@ -497,7 +497,7 @@ public class ExtraStoryController : AbstractVLSceneController
 		// left, so x = -360 gives 2 and x = -100 gives 0 (the cast truncates toward zero).
 		// Positive x gives a negative number, and the reload below is skipped.
 		int topNum = (int)-(pos.x / CHARA_PANEL_SIZE);
-		VLLogUtil.Log(new object[] {"pos " + pos.x});
+		VLLogUtil.Log("pos " + pos.x);
 
 		// Reloads only when the leftmost visible panel changes or a tab change resets atlasTopNo,
 		// so per-frame calls are cheap. It loads up to four atlases starting at topNum, story n into
@@ -515,22 +515,22 @@ public class ExtraStoryController : AbstractVLSceneController
 
 
 
-					ChangStoryAtlas (atlasName, (topNum + i) % MAX_STORY_PANEL);
+					ChangeStoryAtlas (atlasName, (topNum + i) % MAX_STORY_PANEL);
 				}
 			}
 			this.atlasTopNo = topNum;
 		}
 	}
 
-	private void ChangStoryAtlas (string atlasName, int i)
+	private void ChangeStoryAtlas (string atlasName, int slot)
 	{
 
 		string url = "file://" + Application.persistentDataPath
 			+ "/" + atlasName + "." + VLSiteData.Site.AssetExtension;
-		StartCoroutine (Executing (url, i, atlasName + "." + VLSiteData.Site.AssetExtension));
+		StartCoroutine (LoadStoryAtlasBundle (url, slot, atlasName + "." + VLSiteData.Site.AssetExtension));
 	}
 
-	private IEnumerator Executing (string url, int i, string fileName)
+	private IEnumerator LoadStoryAtlasBundle (string url, int slot, string fileName)
 	{
 		WWW www = new WWW (url);
 		yield return www;
@@ -560,7 +560,7 @@ public class ExtraStoryController : AbstractVLSceneController
 		}
 		// The first UIAtlas found in the bundle is used, and this throws if the bundle has none.
 		// Unload(false) keeps the loaded atlas objects alive after the bundle itself is released.
-		this.atlasStory [i] = atlases.ToArray () [0];
+		this.atlasStory [slot] = atlases.ToArray () [0];
 		bundle.Unload (false);
 		www = null;
 	}
@@ -692,7 +692,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			}
 		}
 		/* 背景とパネルは同じアトラス */
-		imageDetailBg.atlas = atlasStory [selectStory % 4];
+		imageDetailBg.atlas = atlasStory [selectStory % MAX_STORY_PANEL];
 		imageDetailBg.spriteName = System.IO.Path.GetFileNameWithoutExtension (extraStory.BgExtraDiscripImageFileName);
 	}
 
@@ -715,7 +715,7 @@ public class ExtraStoryController : AbstractVLSceneController
 			return VLExtraGenre.Sub2;
 		case GENRE_SEASON:
 			return VLExtraGenre.Sub3;
-		case GENRE_IVENT:
+		case GENRE_EVENT:
 			return VLExtraGenre.Sub4;
 		case GENRE_BUY:
 			return VLExtraGenre.Payment;
@@ -733,15 +733,15 @@ public class ExtraStoryController : AbstractVLSceneController
 	{
 		// The tab number is the last character of the button name, so this works only for tab
 		// numbers 0-9.
-		int stateNo = int.Parse (button.name.Substring (button.name.Length - 1));
-		IVLExtraGenre genreId;
-		genreId = getGenreType (stateNo);
+		int tabNo = int.Parse (button.name.Substring (button.name.Length - 1));
+		IVLExtraGenre genre;
+		genre = getGenreType (tabNo);
 		IList<VLExtraSelectStoryDto> storyList;
-		storyList = extraSelectDto.GetStoryList (genreId);
+		storyList = extraSelectDto.GetStoryList (genre);
 		int listCount = storyList.Count;
 		// Tabs with no stories cannot be selected; the detail view is closed either way.
 		if (listCount > 0) {
-			this.selectGenreTab = genreId;
+			this.selectGenreTab = genre;
 			this.atlasTopNo = -1;
 		}
 		this.panelCharaDetail.SetActive (false);

@@ -124,8 +124,7 @@ public class StoryHandler : AbstractVLSceneController
 
 	private IEnumerator SlowLoad()
 	{
-		string json = null;
-		json = this.LoadUserAndStriptJson();
+		string json = this.LoadUserAndScriptJson();
 		// The json is loaded automatically only on first start or in debug mode. Otherwise a later
 		// Load call is expected to supply it.
 		if(!this._Config.IsReady || this._Config.IsDebug()){ this.LoadJson(json); }
@@ -194,7 +193,7 @@ public class StoryHandler : AbstractVLSceneController
 			// If no writable storage is found, an error dialog is raised. The config is still
 			// marked ready and keeps running with its default paths.
 			if(newConfig.IsReady){ this._Config.Merge(newConfig); }
-			else{ OnError(this, GameError.Get(4004)); }
+			else{ OnError(this, GameError.Get(GameError.CAN_NOT_WRITE)); }
 			
 			// Assign config debug.
 			Debuggable.Singleton().AssignForDebug(ref this._Config);
@@ -276,9 +275,9 @@ public class StoryHandler : AbstractVLSceneController
 	}
 	private IEnumerator OnStartStory()
 	{
-		string scenarioid = this._Config.NextScenarioId;
+		string scenarioId = this._Config.NextScenarioId;
 		string type = this._Config.NextGstoryTypeId;
-		this._Log.Info = "OnStartStory(): " + type + "/" + scenarioid;
+		this._Log.Info = "OnStartStory(): " + type + "/" + scenarioId;
 		
 		this._Player.Load(this._Story);
 		this._TextureManager.Build(this._Story);
@@ -286,14 +285,14 @@ public class StoryHandler : AbstractVLSceneController
 		
 		yield return 0;
 		// Pre-download next story except not exist local scenario.
-		this._StoryDownload.PreDownloadStories(type, scenarioid);
+		this._StoryDownload.PreDownloadStories(type, scenarioId);
 		
 		// Success to get story.
 		yield return 0;
 		// ScenarioId and GstoryTypeId are set only after the story has loaded. Then the Next ids
 		// are cleared, so the next end of story sees no pending scenario until CheckNextStory
 		// merges one.
-		this._Config.ScenarioId = scenarioid;
+		this._Config.ScenarioId = scenarioId;
 		this._Config.GstoryTypeId = type; //NEXT対応のためこのタイミングで設定
 		this._Config.NextScenarioId = null;
 		this._Config.NextGstoryTypeId = null;
@@ -308,7 +307,7 @@ public class StoryHandler : AbstractVLSceneController
 		// The cached copy of this scenario is deleted here. This comes after the next stories have
 		// been pre-downloaded and the story has loaded, so a rewind or reload takes it from the
 		// server or Resources.
-		this._StoryDownload.Delete(scenarioid); 
+		this._StoryDownload.Delete(scenarioId); 
 		
 		// Garbage collect tmporally.
 		GC.Collect();
@@ -345,12 +344,12 @@ public class StoryHandler : AbstractVLSceneController
 	private void ShowDebugWindow()
 	{
 		int y=0;
-		string fetchEnv = this._Config.GstoryTypeId;
-		if(fetchEnv == null){ fetchEnv = "1"; }
-		this._Config.GstoryTypeId = GUI.TextField(new Rect(0, y, 40, 40), fetchEnv);
-		string fetchSc = this._Config.ScenarioId;
-		if(fetchSc == null){ fetchSc = "110000001"; }
-		this._Config.ScenarioId = GUI.TextField(new Rect(40, y, 80, 40), fetchSc);
+		string typeId = this._Config.GstoryTypeId;
+		if(typeId == null){ typeId = "1"; }
+		this._Config.GstoryTypeId = GUI.TextField(new Rect(0, y, 40, 40), typeId);
+		string scenarioId = this._Config.ScenarioId;
+		if(scenarioId == null){ scenarioId = "110000001"; }
+		this._Config.ScenarioId = GUI.TextField(new Rect(40, y, 80, 40), scenarioId);
 		if(GUI.Button(new Rect(80+40, y, 80, 80), "load"))
 		{
 			this.Unload();
@@ -975,7 +974,7 @@ public class StoryHandler : AbstractVLSceneController
 	//------------------------------------------------------------------------------
 	// Utilities.
 	//------------------------------------------------------------------------------
-	private string LoadUserAndStriptJson()
+	private string LoadUserAndScriptJson()
 	{
 		Dictionary<string, object> data = new Dictionary<string, object>();
 		data.Add("dlap_uid", VLUserPrefs.DlapUid);
