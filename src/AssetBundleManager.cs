@@ -52,23 +52,23 @@ class AssetBundleManager
         AssetBundle bundle = _Assets[package];
         return bundle.Load(name);
     }
-    private void Request(object p)
+    private void Request(object parameters)
     {
         try
         {
-            RequestItem obj = p as RequestItem;
-            if (obj == null) { return; }
+            RequestItem item = parameters as RequestItem;
+            if (item == null) { return; }
 
-            WWW www = new WWW(Uri.EscapeUriString(obj.Url));
+            WWW www = new WWW(Uri.EscapeUriString(item.Url));
             while (!www.isDone) { System.Threading.Thread.Sleep(1); }
             if (www.assetBundle == null) { return; }
 
             // A second load of the same package keeps the first bundle and drops the new one.
-            if (!_Assets.ContainsKey(obj.Package))
+            if (!_Assets.ContainsKey(item.Package))
             {
-                _Assets.Add(obj.Package, www.assetBundle);
+                _Assets.Add(item.Package, www.assetBundle);
             }
-            Melvemex.Log.Singleton().Info = "AssetBundleManger.Request(): package=" + obj.Package;
+            Melvemex.Log.Singleton().Info = "AssetBundleManger.Request(): package=" + item.Package;
         }
         catch (Exception e)
         {

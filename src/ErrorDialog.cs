@@ -148,8 +148,7 @@ public class ErrorDialog : MonoBehaviour
             Hide();
 
             // ストーリハンドラにメッセージを送信
-            StoryHandler Handler = StoryHandler.Singleton();
-            Handler.OnReceiveMessage(this, StoryMessage);
+            StoryHandler.Singleton().OnReceiveMessage(this, StoryMessage);
         }
     }
 

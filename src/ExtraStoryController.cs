@@ -215,7 +215,7 @@ public class ExtraStoryController : AbstractVLSceneController
 		this.prefabLoadingSet = (GameObject)GameObject.Instantiate (Resources.Load (prefabLoadingName));
 		this.prefabLoadingSet.transform.parent = this.loadingBg.transform;
 		this.prefabLoadingSet.transform.localPosition = new Vector3 (300f, -140f, 0f);
-		this.prefabLoadingSet.transform.localScale = new Vector3 (1f, 1f, 1f);
+		this.prefabLoadingSet.transform.localScale = Vector3.one;
 		this.loadingBg.SetActive (false);
 		/***********************/
 		IList<VLExtraSelectStoryDto> storyList;

@@ -27,7 +27,7 @@ public class FullWebViewController : AbstractVLSceneController
         LoadingFullWebView.name = LoadingTypeFullName;
 		LoadingFullWebView.transform.parent = fullWebViewPanel.transform;
 		LoadingFullWebView.transform.localPosition = new Vector3(320, -180, 0);
-		LoadingFullWebView.transform.localScale = new Vector3(1, 1, 1);
+		LoadingFullWebView.transform.localScale = Vector3.one;
 		webViewTypeFull = GameObject.Find(WebViewTypeFullName);
     }
     protected override void OnStart ()

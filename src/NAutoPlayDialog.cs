@@ -152,9 +152,9 @@ class NAutoPlayDialog : MonoBehaviour
 
         // Brightness pulses between 0.5 and 1.0, because the sine's range of -1 to 1 is scaled by
         // 0.25 around 0.75.
-        float Alpha = Mathf.Sin(_Frame * Mathf.PI / (FRAME_LIMIT / 2));
-        float Color = Alpha * 0.25f + 0.75f;
-        SpeedSprite.color = new Color(Color, Color, Color);
+        float wave = Mathf.Sin(_Frame * Mathf.PI / (FRAME_LIMIT / 2));
+        float brightness = wave * 0.25f + 0.75f;
+        SpeedSprite.color = new Color(brightness, brightness, brightness);
 
         // A step of 3 out of 360 gives one pulse every 120 frames, about two seconds at 60 fps.
         _Frame += 3;

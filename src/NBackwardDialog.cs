@@ -72,9 +72,9 @@ class NBackwardDialog : MonoBehaviour
         if (NguiObject.activeSelf == false) return;
 
         // 明滅
-        float Alpha = Mathf.Sin(_Frame * Mathf.PI / (FRAME_LIMIT / 2));
-        float Color = Alpha * 0.25f + 0.75f;
-        NguiBackground.color = new Color(Color, Color, Color);
+        float wave = Mathf.Sin(_Frame * Mathf.PI / (FRAME_LIMIT / 2));
+        float brightness = wave * 0.25f + 0.75f;
+        NguiBackground.color = new Color(brightness, brightness, brightness);
 
         // A step of 10 out of 360 gives one pulse every 36 frames, faster than the auto-play
         // dialog.

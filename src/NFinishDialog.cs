@@ -84,9 +84,8 @@ class NFinishDialog : MonoBehaviour
     /// </summary>
     public void OnStory()
     {
-        StoryHandler Handler = StoryHandler.Singleton();
         // The story handler is told the destination before the dialog hides.
-        Handler.OnReceiveMessage(this, new GuiCommunicator.FinishMessage() {Destination = GuiCommunicator.FinishDestination.SELECT});
+        StoryHandler.Singleton().OnReceiveMessage(this, new GuiCommunicator.FinishMessage() {Destination = GuiCommunicator.FinishDestination.SELECT});
 
         Hide();
     }
@@ -96,8 +95,7 @@ class NFinishDialog : MonoBehaviour
     /// </summary>
     public void OnHome()
     {
-        StoryHandler Handler = StoryHandler.Singleton();
-        Handler.OnReceiveMessage(this, new GuiCommunicator.FinishMessage() {Destination = GuiCommunicator.FinishDestination.HOME});
+        StoryHandler.Singleton().OnReceiveMessage(this, new GuiCommunicator.FinishMessage() {Destination = GuiCommunicator.FinishDestination.HOME});
 
         Hide();
     }

@@ -167,8 +167,7 @@ class NHistoryDialog : MonoBehaviour
     /// </summary>
     public void OnPrevious()
     {
-        int Index = _TextsIndex - 1;
-        UpdateText(Index);
+        UpdateText(_TextsIndex - 1);
     }
 
     /// <summary>
@@ -176,8 +175,7 @@ class NHistoryDialog : MonoBehaviour
     /// </summary>
     public void OnNext()
     {
-        int Index = _TextsIndex + 1;
-        UpdateText(Index);
+        UpdateText(_TextsIndex + 1);
     }
 
     /// <summary>

@@ -83,7 +83,7 @@ class NSelectorDialog : MonoBehaviour
 				position.y = y;
 				parent.transform.localPosition = position;
 				UISprite sprite = ButtonObjects[i].GetComponent<UISprite>();
-				sprite.color = new Color(1.0f, 1.0f, 1.0f, 1.0f);
+				sprite.color = Color.white;
 			} else {
 				parent.SetActive(false);
 			}
@@ -91,7 +91,7 @@ class NSelectorDialog : MonoBehaviour
 			y -= ROW_HEIGHT;
 		}
 
-		FontStyle.normal.textColor = new Color(0.0f, 0.0f, 0.0f, 1.0f);
+		FontStyle.normal.textColor = Color.black;
 
 		NguiObject.SetActive(true);
 
@@ -107,13 +107,13 @@ class NSelectorDialog : MonoBehaviour
 
 	public void HideSoon()
 	{
-		Destory();
+		HideNow();
 	}
 
 	/// <summary>
 	/// Clearing the widths makes OnGUI recompute the text rects on the next show.
 	/// </summary>
-	private void Destory()
+	private void HideNow()
 	{
 		// reset
 		for (int i = 0; i < _TextRects.Length; ++i) {
@@ -193,14 +193,14 @@ class NSelectorDialog : MonoBehaviour
 		FontStyle.normal.textColor = new Color(0.0f, 0.0f, 0.0f, 1.0f - rate);
 
 		_StepCount += 1.0f;
-		// The message goes out before Destory so the handler sees this dialog still marked as
+		// The message goes out before HideNow so the handler sees this dialog still marked as
 		// hiding.
 		if (_StepCount > STEP_LIMIT) {
 			StoryHandler handler = StoryHandler.Singleton();
 			GuiCommunicator.SelectMessage sendMessage = new GuiCommunicator.SelectMessage();
 			sendMessage.SelectedIndex = _SelectedIndex;
 			handler.OnReceiveMessage(this, sendMessage);
-			Destory();
+			HideNow();
 		}
 	}
 
@@ -217,7 +217,7 @@ class NSelectorDialog : MonoBehaviour
 			}
 
 			// A zero width marks a rect not yet measured; it is measured once from screen
-			// positions and cached until Destory.
+			// positions and cached until HideNow.
 			if (_TextRects[i].width == 0.0f) {
 				Camera camera = GuiConfig.Singleton().NguiCamera;
 				Vector3 buttonScreenPoint = camera.WorldToScreenPoint(ButtonObjects[i].transform.position);

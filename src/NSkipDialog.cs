@@ -44,10 +44,10 @@ class NSkipDialog : MonoBehaviour
 		}
 
 		// _Frame steps 10 degrees per frame and wraps at 360, so one pulse takes 36 frames.
-		float rate = Mathf.Sin(_Frame * Mathf.PI / 180.0f);
+		float wave = Mathf.Sin(_Frame * Mathf.PI / 180.0f);
 		// Keeps the tint between 0.5 and 1.0 so the background never goes dark.
-		float f = rate * 0.25f + 0.75f;
-		NguiBackground.color = new Color(f, f, f);
+		float brightness = wave * 0.25f + 0.75f;
+		NguiBackground.color = new Color(brightness, brightness, brightness);
 
 		_Frame += 10;
 		_Frame %= FRAME_LIMIT;

@@ -146,7 +146,7 @@ class NTextDialog : MonoBehaviour
 	/// </summary>
 	public bool ShowFullText()
 	{
-		bool isStreaming = _TextCount >= _WholeText.Length + StreamWait;
+		bool isWaitOver = _TextCount >= _WholeText.Length + StreamWait;
 		if (_TextCount < _WholeText.Length) {
 			_TextCount = _WholeText.Length;
 		} else {
@@ -155,7 +155,7 @@ class NTextDialog : MonoBehaviour
 
 		_Text.Length = 0;
 		_Text.Append(_WholeText);
-		return isStreaming;
+		return isWaitOver;
 	}
 
 	private void Start()
@@ -192,7 +192,7 @@ class NTextDialog : MonoBehaviour
 		_IsStreamDone = false;
 	}
 
-	private void WriteByStreming(string text, float offset)
+	private void WriteByStreaming(string text, float offset)
 	{
 		if (VGuiLabel.AreOneByteCharacters) {
 			text = VGuiLabel.AddNewLine(TextAreaOrigin, text, FontStyle);
@@ -251,7 +251,7 @@ class NTextDialog : MonoBehaviour
 
 		SetBigFont(fontUp);
 		InvokeVibrating(doVibrate);
-		WriteByStreming(text.Speaker + Environment.NewLine + text.Message, text.Speaker.Length);
+		WriteByStreaming(text.Speaker + Environment.NewLine + text.Message, text.Speaker.Length);
 
 		// Called once here so the first frame already shows the speaker name.
 		Update();

@@ -35,9 +35,9 @@ class RainEffect : BaseParticleEffect
 	/// 雨オン
 	/// </summary>
 	/// <param name="t">Texture</param>
-	/// <param name="drop">Act Particle</param>
-	public override bool On(Texture t, Cyvanor.ActParticles drop)
+	/// <param name="act">Act Particle</param>
+	public override bool On(Texture t, Cyvanor.ActParticles act)
 	{
-		return On(t, drop, Cyvanor.ParticleType.RAIN);
+		return On(t, act, Cyvanor.ParticleType.RAIN);
 	}
 }

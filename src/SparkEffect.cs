@@ -35,27 +35,27 @@ class SparkEffect : BaseParticleEffect
 	/// 火花オン
 	/// </summary>
 	/// <param name="t">Texture</param>
-	/// <param name="drop">Act Particle</param>
-	public override bool On(Texture t, Cyvanor.ActParticles drop)
+	/// <param name="act">Act Particle</param>
+	public override bool On(Texture t, Cyvanor.ActParticles act)
 	{
 		// A missing texture or command also shuts the effect off, while a non-spark command below
 		// leaves the current state untouched.
-		if(t == null || drop == null){
+		if(t == null || act == null){
 			Off();
 			return false;
 		}
-		if(drop.Type != Cyvanor.ParticleType.SPARK){
+		if(act.Type != Cyvanor.ParticleType.SPARK){
 			return false;
 		}
 		
 		ParticleTexture = t;
-		Speed = drop.Speed;
-		Volume = drop.Volume;
-		Size = drop.Size;
+		Speed = act.Speed;
+		Volume = act.Volume;
+		Size = act.Size;
 		
 		// Any value other than FRONT shows the back layer, so exactly one of the two objects is
 		// active.
-		if(drop.Far == Cyvanor.TinyFarType.FRONT){
+		if(act.Far == Cyvanor.TinyFarType.FRONT){
 			FrontObject.gameObject.SetActive(true);
 			BackObject.gameObject.SetActive(false);
 		}else{

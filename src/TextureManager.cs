@@ -52,17 +52,17 @@ internal class TextureManager {
         // Anything after the third segment is ignored.
         if (name.IndexOf("+") > 0) {
             string[] names = name.Split('+');
-            string file = names[0];
+            string prefix = names[0];
             if (names.Length > 2) {
                 // With fewer than three segments the texture stays null, and the whole name is
                 // then looked up as a plain resource.
-                texture = MakeByVertical(Get(file + names[1]), Get(file + names[2]));
+                texture = MakeByVertical(Get(prefix + names[1]), Get(prefix + names[2]));
             }
         } else if (name.IndexOf("-") > 0) {
             string[] names = name.Split('-');
-            string file = names[0];
+            string prefix = names[0];
             if (names.Length > 2) {
-                texture = MakeByHorizonal(Get(file + names[1]), Get(file + names[2]));
+                texture = MakeByHorizontal(Get(prefix + names[1]), Get(prefix + names[2]));
             }
         }
         if (texture == null) {
@@ -124,27 +124,27 @@ internal class TextureManager {
     ) {
         // The result takes its size from the first non-null part, so both parts are expected to
         // share its width and height.
-        UnityEngine.Texture2D temp = (up != null)? up: down;
-        if (temp == null) {
+        UnityEngine.Texture2D sizeSource = (up != null)? up: down;
+        if (sizeSource == null) {
             return null;
         }
         UnityEngine.Texture2D result = null;
         try {
             result = new UnityEngine.Texture2D(
-                temp.width,
-                temp.height * 2
+                sizeSource.width,
+                sizeSource.height * 2
             );
             if (up != null) {
                 // SetPixels counts rows from the bottom, so up fills the rows from height upward and
                 // down fills rows 0 to height-1.
-                result.SetPixels(0, temp.height, temp.width, temp.height, up.GetPixels());
+                result.SetPixels(0, sizeSource.height, sizeSource.width, sizeSource.height, up.GetPixels());
             }
             if (down != null) {
                 result.SetPixels(
                     0,
                     0,
-                    temp.width,
-                    temp.height,
+                    sizeSource.width,
+                    sizeSource.height,
                     down.GetPixels()
                 );
             }
@@ -160,41 +160,41 @@ internal class TextureManager {
         return result;
     }
 
-    private UnityEngine.Texture2D MakeByHorizonal(
+    private UnityEngine.Texture2D MakeByHorizontal(
         UnityEngine.Texture2D left,
         UnityEngine.Texture2D right
     ) {
         // Same sizing rule as MakeByVertical, but the second part is placed to the right, starting
         // at x = width.
-        UnityEngine.Texture2D temp = (left != null)? left: right;
-        if (temp == null) {
+        UnityEngine.Texture2D sizeSource = (left != null)? left: right;
+        if (sizeSource == null) {
             return null;
         }
         UnityEngine.Texture2D result = null;
         try {
             result = new UnityEngine.Texture2D(
-                temp.width * 2,
-                temp.height
+                sizeSource.width * 2,
+                sizeSource.height
             );
             if (left != null) {
-                result.SetPixels(0, 0, temp.width, temp.height, left.GetPixels());
+                result.SetPixels(0, 0, sizeSource.width, sizeSource.height, left.GetPixels());
             }
             if (right != null) {
                 result.SetPixels(
-                    temp.width,
+                    sizeSource.width,
                     0,
-                    temp.width,
-                    temp.height,
+                    sizeSource.width,
+                    sizeSource.height,
                     right.GetPixels()
                 );
             }
             result.Apply();
-            Melvemex.Log.Singleton().Info = "TextureManager.MakeByHorizonal(): " +
+            Melvemex.Log.Singleton().Info = "TextureManager.MakeByHorizontal(): " +
                 ((left != null)? left.name: "NULL") + "-" +
                 ((right != null)? right.name: "NULL");
         } catch(System.Exception e) {
             Melvemex.Log.Singleton().Error =
-                "TextureManager.MakeByHorizonal(): " + e.Message;
+                "TextureManager.MakeByHorizontal(): " + e.Message;
             result = null;
         }
         return result;

@@ -29,8 +29,8 @@ class VGuiLabel
 		// Every character takes a cell as wide as the font size.
 		int charsPerLine = Math.Max(1, (int)(startRect.width / textWidth));
 		int lines = str.Length / charsPerLine + 1;
-		int writedLine = 0;
-		float writedChar = 0.0f;
+		int lineIndex = 0;
+		float offsetX = 0.0f;
 
 		if (AreOneByteCharacters) {
 			GUI.Label(startRect, str, style);
@@ -58,23 +58,23 @@ class VGuiLabel
 			}
 
 			if (character == '\n') {
-				writedChar = 0.0f;
-				writedLine++;
+				offsetX = 0.0f;
+				lineIndex++;
 			} else {
 				GUI.Label(
 					new Rect {
-						x = x + writedChar,
-						y = y + (textHeight * writedLine),
+						x = x + offsetX,
+						y = y + (textHeight * lineIndex),
 						width = textWidth * 2,
 						height = textHeight * 2,
 					},
 					character.ToString(),
 					narrowStyle);
-				writedChar += textWidth;
+				offsetX += textWidth;
 				// Wraps once the pen passes the rect width, independent of any explicit newline.
-				if (writedChar > startRect.width) {
-					writedChar = 0.0f;
-					writedLine++;
+				if (offsetX > startRect.width) {
+					offsetX = 0.0f;
+					lineIndex++;
 				}
 			}
 		}
