@@ -6,13 +6,13 @@ using Melvemex;
 using Util;
 using Xunit;
 
-/// <summary>Job 6 (the cache half of CachingApiClient) and job 8 (GameConfig JSON).</summary>
+/// <summary>The cache half of CachingApiClient, and GameConfig's JSON.</summary>
 public class CacheAndConfigTests
 {
 	// The client is a singleton whose status table outlives a folder change: every name is new.
 	private static string NewName(string ext) { return "c" + Guid.NewGuid().ToString("N") + "." + ext; }
 
-	// Job 6
+	// CachingApiClient's cache
 	[Fact]
 	public void Cache_saves_loads_lists_and_deletes_by_name()
 	{
@@ -59,7 +59,7 @@ public class CacheAndConfigTests
 		finally { CachingApiClient.Factory(dir); }
 	}
 
-	// Job 8
+	// GameConfig
 	[Fact]
 	public void GameConfig_parses_the_app_json_and_writes_the_reply_json()
 	{

@@ -5,7 +5,7 @@ using Calbezo4a;
 using Melvemex;
 using Xunit;
 
-/// <summary>Job 9 (CalbezoX-B read/build/save) and job 10 (VStoryPlayer).</summary>
+/// <summary>CalbezoX-B files read, built and saved by VStoryLoader, and played by VStoryPlayer.</summary>
 public class CalbezoTests
 {
 	/// <summary>Sheet 1: t1, t2 with a choice (L to t3 then sheet 2, R to t4 then sheet 3), t3 and t4 end; sheets 2 and 3 end.</summary>
@@ -61,7 +61,7 @@ public class CalbezoTests
 		return File.ReadAllBytes(path);
 	}
 
-	// Job 9
+	// VStoryLoader
 	[Fact]
 	public void A_built_story_saves_and_reads_back_and_resaves_byte_for_byte()
 	{
@@ -93,7 +93,7 @@ public class CalbezoTests
 		Assert.Null(reader.Load(file.Take(file.Length - cut).ToArray()));
 	}
 
-	// Job 10
+	// VStoryPlayer
 	[Fact]
 	public void VStoryPlayer_plays_texts_a_choice_and_the_chosen_next_sheet()
 	{

@@ -9,7 +9,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 3: job 7 (story download, preload, play check, errors) and the download half of job 6,
+/// StoryDownload (story download, preload, play check, errors) and CachingApiClient's download half,
 /// end to end against the in-process server stand-in (stories.json: type 1 plays 101, 102, 103;
 /// answer "2" at sheet 1 of 101 jumps to 103; 103 clears to story_select).
 /// </summary>
@@ -145,7 +145,7 @@ public class DownloadTests : IDisposable
 		Assert.False(_Download.IsError());
 	}
 
-	/// <summary>Job 6, download half: a found URL becomes a Ready file in the cache's folder, a 404 an Error and no file.</summary>
+	/// <summary>CachingApiClient's download: a found URL becomes a Ready file in the cache's folder, a 404 an Error and no file.</summary>
 	[Theory]
 	[InlineData("102", true)]
 	[InlineData("999", false)]

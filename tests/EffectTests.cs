@@ -7,15 +7,15 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 5: the story scene's effects and option dialog. ImageEffect, BlindEffect, the dialogs and
+/// The story scene's effects and option dialog. ImageEffect, BlindEffect, the dialogs and
 /// TextureManager are internal to the game's assembly, so they are reached by name.
 /// </summary>
 public class EffectTests : IDisposable
 {
-	private static readonly Assembly Game = typeof(StoryHandler).Assembly;
+	private static readonly Assembly Scripts = typeof(StoryHandler).Assembly;
 	private const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
-	private readonly string _SharedPrefs = EngineHost.PersistentDataPath;
+	private readonly string _SavedPath = EngineHost.PersistentDataPath;
 
 	public EffectTests()
 	{
@@ -27,7 +27,7 @@ public class EffectTests : IDisposable
 	public void Dispose()
 	{
 		if (Directory.Exists(EngineHost.PersistentDataPath)) Directory.Delete(EngineHost.PersistentDataPath, true);
-		EngineHost.PersistentDataPath = _SharedPrefs;
+		EngineHost.PersistentDataPath = _SavedPath;
 	}
 
 	private static object Call(object target, string method, params object[] args)
@@ -45,7 +45,7 @@ public class EffectTests : IDisposable
 	{
 		GameObject o = new GameObject(name);
 		o.SetActive(false);
-		Component c = o.AddComponent(Game.GetType(type) ?? Type.GetType(type + ", UnityEngine"));
+		Component c = o.AddComponent(Scripts.GetType(type) ?? Type.GetType(type + ", UnityEngine"));
 		for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
 		o.SetActive(true);
 		return c;
@@ -62,13 +62,13 @@ public class EffectTests : IDisposable
 		new GameObject("camera_ngui").AddComponent<Camera>();
 		GuiConfig config = (GuiConfig)Build("GuiConfig", "GuiConfig", "SplashImage", new Texture2D(640, 480));
 		config.FitDisplay(new Melvemex.GameConfig(true));
-		object textures = Game.GetType("TextureManager").GetMethod("Singleton").Invoke(null, null);
+		object textures = Scripts.GetType("TextureManager").GetMethod("Singleton").Invoke(null, null);
 		Call(textures, "StaticRegister", new Texture2D(100, 200), "chara.png");
 		Call(textures, "StaticRegister", new Texture2D(100, 200), "chara_b.png");
 		GameObject layer = new GameObject("layer");
 		layer.SetActive(false);
 		layer.AddComponent<GUITexture>();
-		Component effect = layer.AddComponent(Game.GetType("ImageEffect"));
+		Component effect = layer.AddComponent(Scripts.GetType("ImageEffect"));
 		layer.SetActive(true);
 		return effect;
 	}
@@ -161,7 +161,7 @@ public class EffectTests : IDisposable
 		EngineHost.Step();
 		Assert.False(upper.enabled);
 
-		Call(blind, "On", Enum.Parse(Game.GetType("BlindEffect+TypeCode"), type));
+		Call(blind, "On", Enum.Parse(Scripts.GetType("BlindEffect+TypeCode"), type));
 		EngineHost.Frames(12);
 
 		Assert.True((bool)Call(blind, "IsActive"));

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 7: jobs 23-28 through the host example's scenes (ExtraSelect, FullWebView, UniWebView demo)
+/// The bonus-story select screen, the full web view and the UniWebView demo, through the host example's scenes
 /// against the in-process server stand-in. Each test has its own persistentDataPath, so its prefs
 /// and placeholder bundles start blank.
 /// </summary>
@@ -60,11 +60,11 @@ public class ExtraScreenTests : IDisposable
 	{
 		UniWebView view = GameObject.Find(name).GetComponent<UniWebView>();
 		Assert.True(view.IsShown);
-		return view.Url;
+		return view.LoadedUrl;
 	}
 
 	[Fact]
-	public void Job23_tabs_show_their_genre_s_panels_a_detail_view_the_tutorial_after_a_free_read_and_home()
+	public void Tabs_show_their_genre_s_panels_a_detail_view_the_tutorial_after_a_free_read_and_home()
 	{
 		VLExtraSelectPrefs.FreeReadFlag = "1";
 		VLExtraSelectPrefs.SelectStory = 1;
@@ -115,8 +115,8 @@ public class ExtraScreenTests : IDisposable
 		Assert.False(Shown("ExtraStoryController"));
 	}
 
-	/// <summary>Faults mended: the detail view read the atlas slot selectStory / 4 instead of the panel's
-	/// selectStory % 4, and a scroll to a leftmost panel that is no multiple of 4 loaded story n into another slot.</summary>
+	/// <summary>The detail view reads the panel's atlas slot, selectStory % 4, and a scroll to a leftmost panel that is
+	/// no multiple of 4 loads each story n into that slot.</summary>
 	[Fact]
 	public void Panels_and_the_detail_view_take_their_images_from_the_story_s_own_atlas()
 	{
@@ -134,7 +134,7 @@ public class ExtraScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void Job24_the_free_read_paid_read_and_album_open_their_CGI_in_the_default_web_view()
+	public void The_free_read_paid_read_and_album_open_their_CGI_in_the_default_web_view()
 	{
 		// The sample stories are all unpaid: the paid read needs this test's own data, story 2 paid.
 		const string path = "cgi-bin/appli/appli_get_extra_story.cgi";
@@ -172,7 +172,7 @@ public class ExtraScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void Job25_a_purchase_answered_or_cancelled_reloads_the_list_and_hides_the_loading_overlay()
+	public void A_purchase_answered_or_cancelled_reloads_the_list_and_hides_the_loading_overlay()
 	{
 		BillingService.Register();
 		const string path = "cgi-bin/appli/appli_get_extra_story.cgi";
@@ -205,7 +205,7 @@ public class ExtraScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void Job26_a_yes_to_the_review_dialog_opens_the_store_and_quits()
+	public void A_yes_to_the_review_dialog_opens_the_store_and_quits()
 	{
 		ExtraSelectScene.Build();
 		EngineHost.Step();
@@ -220,7 +220,7 @@ public class ExtraScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void Job27_the_full_web_view_opens_the_prefs_URL_once_then_goes_to_Attention()
+	public void The_full_web_view_opens_the_prefs_URL_once_then_goes_to_Attention()
 	{
 		string url = TestServer.Url + "info/news.html";
 		VLWebViewPrefs.FullWebViewUrl = url;
@@ -240,7 +240,7 @@ public class ExtraScreenTests : IDisposable
 	}
 
 	[Fact]
-	public void Job28_the_cube_hitting_Target_shows_the_alert_first_hit_true_then_false()
+	public void The_cube_hitting_Target_shows_the_alert_first_hit_true_then_false()
 	{
 		UniWebViewDemoScene.Build();
 		EngineHost.Frames(3);

@@ -8,7 +8,7 @@ using Cyvanor;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Job 11 (TextureManager joins), job 12 (UniWebViewMessage), job 13 (VGuiLabel). TextureManager and
+/// <summary>TextureManager joins, UniWebViewMessage parsing and VGuiLabel wrapping. TextureManager and
 /// VGuiLabel are internal to the scripts' assembly, so they are reached by reflection.</summary>
 public class GuiPartsTests
 {
@@ -69,7 +69,7 @@ public class GuiPartsTests
 		return sb.ToString();
 	}
 
-	// Job 11
+	// TextureManager
 	[Theory]
 	[InlineData("bg-b-a.png", 2, 1, "BR")]
 	[InlineData("bg+a+b.png", 1, 2, "BR")]
@@ -104,7 +104,7 @@ public class GuiPartsTests
 		Assert.Same(splash, Call(tm, "Get", "splash"));
 	}
 
-	// Job 12
+	// UniWebViewMessage
 	[Fact]
 	public void UniWebViewMessage_parses_scheme_path_and_unescaped_arguments()
 	{
@@ -128,7 +128,7 @@ public class GuiPartsTests
 		Assert.Equal(args, m.args == null ? null : string.Join("&", m.args.Select(a => a.Key + "=" + a.Value)));
 	}
 
-	// Job 13
+	// VGuiLabel
 	[Fact]
 	public void VGuiLabel_wraps_ascii_text_by_words_and_draws_by_character_otherwise()
 	{

@@ -3,7 +3,7 @@ using Cyvanor;
 using Melvemex;
 using Xunit;
 
-/// <summary>Job 5: Cyvanor.Player plays a converted story: next, back, choices, jumps, history.</summary>
+/// <summary>Cyvanor.Player plays a converted story: next, back, choices, jumps, history.</summary>
 public class PlayerTests
 {
 	private static Player Start(VStory4 story)
@@ -18,7 +18,6 @@ public class PlayerTests
 
 	private static string Text(Player p) { return p.CurrentText == null ? null : p.CurrentText.Speaker + "|" + p.CurrentText.Message; }
 
-	// Job 5
 	[Fact]
 	public void Player_plays_through_a_choice_and_its_next_sheet_to_the_end()
 	{

@@ -5,7 +5,7 @@ using System.Linq;
 using UnityEngine;
 using Xunit;
 
-/// <summary>Issue 4: the rules of the scene frame (AbstractVLSceneController and the VL classes).</summary>
+/// <summary>The rules of the scene frame (AbstractVLSceneController and the VL classes).</summary>
 public class SceneFrameTests : IDisposable
 {
 	public class FrameProbe : AbstractVLSceneController
@@ -28,7 +28,7 @@ public class SceneFrameTests : IDisposable
 		protected override bool EnableBgm { get { return false; } }
 	}
 
-	private readonly string _SharedPrefs = EngineHost.PersistentDataPath;
+	private readonly string _SavedPath = EngineHost.PersistentDataPath;
 
 	public SceneFrameTests()
 	{
@@ -41,7 +41,7 @@ public class SceneFrameTests : IDisposable
 	public void Dispose()
 	{
 		if (Directory.Exists(EngineHost.PersistentDataPath)) Directory.Delete(EngineHost.PersistentDataPath, true);
-		EngineHost.PersistentDataPath = _SharedPrefs;
+		EngineHost.PersistentDataPath = _SavedPath;
 	}
 
 	private static T Build<T>(string name) where T : Component

@@ -53,12 +53,12 @@ public static class LibData
 	}
 }
 
-/// <summary>Jobs 1-4: story packages (VS4J/VS4X/VS4C), scenario XML, the story tree hash.</summary>
+/// <summary>Story packages (VS4J/VS4X/VS4C), scenario XML, the story tree hash.</summary>
 public class StoryFormatTests
 {
 	private static readonly byte[] Bg = { 1, 2, 3 };
 
-	// Job 1
+	// Loading packages
 	[Fact]
 	public void TryLoad_reads_a_VS4X_package_through_the_adapter()
 	{
@@ -76,7 +76,7 @@ public class StoryFormatTests
 		Assert.Equal(Bg, res.Data);
 	}
 
-	// Job 2
+	// Saving packages
 	[Theory]
 	[InlineData("VS4J")]
 	[InlineData("VS4C")]
@@ -144,7 +144,7 @@ public class StoryFormatTests
 		Assert.Null(new Loader().TryLoad(bytes));
 	}
 
-	// Job 3
+	// Scenario XML
 	[Fact]
 	public void Adapter_converts_scenario_xml_into_sheets_blocks_and_pieces()
 	{
@@ -201,7 +201,7 @@ public class StoryFormatTests
 		Assert.Equal((shown, FarType.BACKGROUND, from, to), (bg.Name, move.Far, move.Origin, move.Destination));
 	}
 
-	// Job 4
+	// Story tree hash
 	[Fact]
 	public void Every_unit_kind_survives_the_hash_round_trip_and_unused_images_are_collected()
 	{

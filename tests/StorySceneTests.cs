@@ -7,7 +7,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Issue 6: jobs 14-22, the Story scene as the host example builds it (StoryScene.Build), played
+/// The Story scene as the host example builds it (StoryScene.Build), played
 /// through StoryHandler against the in-process server stand-in (stories.json: type 1 plays 101
 /// (a choice; answer 2 jumps to 103), 102 (score 80/1 in its play check), 103 (clear dialog 1,
 /// back to story_select); type 2 plays 201 (effects, movie; secret dialog 2 and an ending movie)).
@@ -15,7 +15,7 @@ using Xunit;
 /// </summary>
 public class StorySceneTests : IDisposable
 {
-	private readonly string _SharedPrefs = EngineHost.PersistentDataPath;
+	private readonly string _SavedPath = EngineHost.PersistentDataPath;
 
 	public StorySceneTests()
 	{
@@ -33,7 +33,7 @@ public class StorySceneTests : IDisposable
 	{
 		EngineHost.Reset();
 		if (Directory.Exists(EngineHost.PersistentDataPath)) Directory.Delete(EngineHost.PersistentDataPath, true);
-		EngineHost.PersistentDataPath = _SharedPrefs;
+		EngineHost.PersistentDataPath = _SavedPath;
 	}
 
 	//------------------------------------------------------------------------------
@@ -94,10 +94,10 @@ public class StorySceneTests : IDisposable
 	private static Func<bool> Shows(string key, string part) { return () => (Line(key) ?? "").Contains(part); }
 
 	//------------------------------------------------------------------------------
-	// Jobs.
+	// The scene's work.
 	//------------------------------------------------------------------------------
 	[Fact]
-	public void Job14_Load_downloads_the_story_from_the_server_and_shows_its_first_text()
+	public void Load_downloads_the_story_from_the_server_and_shows_its_first_text()
 	{
 		Assert.Equal("loading, masking", Line("ngui"));
 		Assert.Equal("BACKGROUND=bg_loading", Line("layers"));
@@ -111,7 +111,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job15_Taps_go_through_text_images_sound_movie_effects_and_particles()
+	public void Taps_go_through_text_images_sound_movie_effects_and_particles()
 	{
 		Load("2", "201");
 		Until(Shows("effects", "blind SHUTTER_IN (running), Image_BACKGROUND moving"));
@@ -132,7 +132,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job16_A_choice_plays_its_branch_and_the_play_check_sends_it()
+	public void A_choice_plays_its_branch_and_the_play_check_sends_it()
 	{
 		Load("1", "101");
 		TapUntil(Shows("choices", "Take the left path"));
@@ -147,7 +147,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job17_Auto_plays_on_at_its_speed_skip_runs_to_the_choice_rewind_goes_back()
+	public void Auto_plays_on_at_its_speed_skip_runs_to_the_choice_rewind_goes_back()
 	{
 		Load("1", "101");
 		TapUntil(Text("The forest is quiet this morning."));
@@ -183,7 +183,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job18_The_menu_shows_the_history_and_the_finish_dialog_goes_to_the_select_screen()
+	public void The_menu_shows_the_history_and_the_finish_dialog_goes_to_the_select_screen()
 	{
 		Load("1", "101");
 		TapUntil(Text("A guide waits where the path splits."));
@@ -211,7 +211,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job19_The_last_story_finishes_to_its_return_scene_with_a_review_prompt_or_to_the_movie_scene()
+	public void The_last_story_finishes_to_its_return_scene_with_a_review_prompt_or_to_the_movie_scene()
 	{
 		List<string> levels = new List<string>();
 		Action<string, bool> record = (name, additive) => levels.Add(name + (additive ? " (additive)" : ""));
@@ -242,7 +242,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job20_The_error_dialog_retries_and_finishes_and_the_report_reaches_the_server()
+	public void The_error_dialog_retries_and_finishes_and_the_report_reaches_the_server()
 	{
 		TestServer.Stop();
 		Load("1", "101");
@@ -267,7 +267,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job21_A_debug_domain_opens_the_debug_window()
+	public void A_debug_domain_opens_the_debug_window()
 	{
 		EngineHost.Step();
 		Assert.DoesNotContain("Button: load", EngineHost.GuiRecord);
@@ -292,7 +292,7 @@ public class StorySceneTests : IDisposable
 	}
 
 	[Fact]
-	public void Job22_The_play_check_shows_the_love_dialog_then_the_clear_dialog()
+	public void The_play_check_shows_the_love_dialog_then_the_clear_dialog()
 	{
 		Load("1", "102");
 		TapUntil(Shows("ngui", "love 80 / 1"));

@@ -17,7 +17,7 @@ public static class TestServer
 	static TestServer()
 	{
 		EngineHost.RegisterResource("SiteData", new TextAsset(System.Text.Encoding.UTF8.GetBytes("{\"domain\":\"" + Url + "\",\"asset_extension\":\"unity3d\",\"review_count\":3,\"store_url\":\"market://details?id=com.example.storyreader\"}")));
-		string domain = VLSiteData.Site.Domain;
+		_ = VLSiteData.Site.Domain;
 	}
 
 	/// <summary>Starts the server if it is not running.</summary>

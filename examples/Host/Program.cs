@@ -152,8 +152,8 @@ public static class Program
 		}
 		foreach (GameObject go in EngineHost.Objects) {
 			UniWebView view = go.GetComponent<UniWebView>();
-			if (view != null && view.Url != null) {
-				lines.Add("webview : " + go.name + " " + view.Url + (view.IsShown ? " (shown)" : " (hidden)"));
+			if (view != null && view.LoadedUrl != null) {
+				lines.Add("webview : " + go.name + " " + view.LoadedUrl + (view.IsShown ? " (shown)" : " (hidden)"));
 			}
 		}
 		if (EngineHost.OpenedUrls.Count > 0) {

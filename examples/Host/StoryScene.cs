@@ -120,7 +120,7 @@ public static class StoryScene
 	{
 		GameObject game = Child(panel, "GameDialog");
 		game.AddComponent<BoxCollider>();
-		Component gameDialog = Add(game, "NGameDialog");
+		Add(game, "NGameDialog");
 
 		GameObject text = Child(panel, "TextDialog");
 		Add(text, "NTextDialog", "TextBackground", Sprite(text, "TextBackground"));

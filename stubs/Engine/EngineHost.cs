@@ -37,7 +37,7 @@ namespace UnityEngine
         public static int Vibrations { get; internal set; }
         /// <summary>Paths passed to Handheld.PlayFullScreenMovie.</summary>
         public static readonly List<string> PlayedMovies = new List<string>();
-        /// <summary>Debug.Log/LogWarning/LogError lines, prefixed "Log: ", "Warning: ", "Error: ".</summary>
+        /// <summary>Debug.Log/LogError lines, prefixed "Log: ", "Error: ".</summary>
         public static readonly List<string> LogLines = new List<string>();
         /// <summary>Whether Debug output is also written to Console.Error.</summary>
         public static bool EchoLog = true;

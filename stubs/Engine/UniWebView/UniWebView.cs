@@ -7,13 +7,13 @@ public class UniWebView : MonoBehaviour
     /// <summary>The URL that Load() opens.</summary>
     public string url;
     /// <summary>The page the web view shows (set by Load).</summary>
-    public string Url;
+    public string LoadedUrl;
     /// <summary>Whether the web view is on screen.</summary>
     public bool IsShown;
 
     public void Load()
     {
-        Url = url;
+        LoadedUrl = url;
     }
     public void Show() { IsShown = true; }
     public void Hide() { IsShown = false; }
