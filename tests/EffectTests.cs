@@ -45,7 +45,7 @@ public class EffectTests : IDisposable
 	{
 		GameObject o = new GameObject(name);
 		o.SetActive(false);
-		Component c = o.AddComponent(Scripts.GetType(type) ?? Type.GetType(type + ", UnityEngine"));
+		Component c = o.AddComponent(Scripts.GetType(type));
 		for (int i = 0; i < fields.Length; i += 2) Set(c, (string)fields[i], fields[i + 1]);
 		o.SetActive(true);
 		return c;

@@ -39,9 +39,9 @@ public class StorySceneTests : IDisposable
 	//------------------------------------------------------------------------------
 	// The host's part: the native app's Load, taps, frames, what is on screen.
 	//------------------------------------------------------------------------------
-	private static void Load(string type, string id, string more = "")
+	private static void Load(string type, string id)
 	{
-		Send("StoryHandler", "Load", "{\"domain\":\"" + TestServer.Url + "\",\"dlap_uid\":\"1\",\"gstory_type_id\":\"" + type + "\",\"scenario_id\":\"" + id + "\"" + more + "}");
+		Send("StoryHandler", "Load", "{\"domain\":\"" + TestServer.Url + "\",\"dlap_uid\":\"1\",\"gstory_type_id\":\"" + type + "\",\"scenario_id\":\"" + id + "\"}");
 	}
 
 	private static void Send(string name, string method, object arg = null)
