@@ -356,8 +356,8 @@ namespace Cyvanor
             foreach (Unit child in CurrentSheet.Units) {
                 ArticleBlock block = child as ArticleBlock;
                 if (block == null) continue;
-                foreach (Unit kids in block.Units) {
-                    ArticlePiece piece = kids as ArticlePiece;
+                foreach (Unit kid in block.Units) {
+                    ArticlePiece piece = kid as ArticlePiece;
                     if (piece == null) continue;
                     if (tail != null)
                         tail.SetNext(piece);
@@ -547,8 +547,8 @@ namespace Cyvanor
                 else {
                     // When a block's own label matches, the search inside it continues with a null
                     // label, so that block's first piece is returned.
-                    ArticlePiece kids = SearchLabel(block, label == block.Label ? null : label);
-                    if (kids != null) return kids;
+                    ArticlePiece found = SearchLabel(block, label == block.Label ? null : label);
+                    if (found != null) return found;
                 }
             }
             return null;

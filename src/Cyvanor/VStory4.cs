@@ -130,11 +130,11 @@ namespace Cyvanor
             // リソースを現在使われているものだけにします。
             foreach (string name in usedRes)
             {
-                Resource d;
+                Resource resource;
                 // Null names are skipped first, because TryGetValue throws on a null key.
-                if (name == null || !Resources.TryGetValue(name, out d)) continue;
-                if (d == null) continue;
-                resultRes.Add(name, d);
+                if (name == null || !Resources.TryGetValue(name, out resource)) continue;
+                if (resource == null) continue;
+                resultRes.Add(name, resource);
             }
             Resources = resultRes;
         }
