@@ -266,6 +266,11 @@ public class ExtraStoryController : AbstractVLSceneController
 				string str = UIButton.current.name.Substring (BUTTON_CHARA.Length);
 				selectStory = int.Parse (str);
 				VLExtraSelectPrefs.SelectStory = selectStory;
+				for (int tab = 0; tab < MAX_MENU_BUTTON; tab++) {
+					if (getGenreType (tab) == selectGenreTab) {
+						VLExtraSelectPrefs.SelectTab = tab;
+					}
+				}
 				this.panelCharaDetail.SetActive (true);
 			});
 			UIButton buttonCharaInfo = imageCharaInfo.transform.GetComponent<UIButton> ();
@@ -344,7 +349,8 @@ public class ExtraStoryController : AbstractVLSceneController
 		base.StartCoroutine (LoadAtlas (url));
 		
 		// This is the path taken when returning from the reader. GStoryTypeId must parse as an
-		// int, or OnStart throws here. The detail view is reopened with the last selected story.
+		// int, or OnStart throws here. The detail view is reopened with the last selected story,
+		// under the tab it was picked in, whose atlases then load again.
 		if (VLExtraSelectPrefs.FreeReadFlag.Equals ("1") || int.Parse (VLScriptPrefs.GStoryTypeId) != 0) {
 			if (VLExtraSelectPrefs.FreeReadFlag.Equals ("1")) {
 				this.ImageTuto.SetActive (true);
@@ -357,6 +363,8 @@ public class ExtraStoryController : AbstractVLSceneController
 			
 			//自由に読む読むボタンを押して戻ってきたとき
 			selectStory = VLExtraSelectPrefs.SelectStory;
+			selectGenreTab = getGenreType (VLExtraSelectPrefs.SelectTab);
+			this.atlasTopNo = -1;
 			this.panelCharaDetail.SetActive (true);
 
 

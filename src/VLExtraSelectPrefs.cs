@@ -20,4 +20,11 @@ public class VLExtraSelectPrefs
 		get { return PlayerPrefs.GetInt("extra_select_story", 0); }
 		set { PlayerPrefs.SetInt("extra_select_story", value); }
 	}
+
+	//ストーリーを選択したタブ番号
+	public static int SelectTab
+	{
+		get { return PlayerPrefs.GetInt("extra_select_tab", 0); }
+		set { PlayerPrefs.SetInt("extra_select_tab", value); }
+	}
 }

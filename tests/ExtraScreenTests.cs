@@ -115,6 +115,25 @@ public class ExtraScreenTests : IDisposable
 		Assert.False(Shown("ExtraStoryController"));
 	}
 
+	/// <summary>Back from a read, the detail view reopens the picked story under the tab it was picked in, here All
+	/// at an index past Popular's length.</summary>
+	[Fact]
+	public void Back_from_a_read_the_story_reopens_under_the_tab_it_was_picked_in()
+	{
+		ExtraSelectScene.Build();
+		EngineHost.Frames(2);
+		Tap("ButtonMenu1");
+		Tap("ButtonChara2");
+		Tap("ButtonCharaPrice0");
+		EngineHost.Reset();
+		ExtraSelectScene.Build();
+		EngineHost.Frames(3);
+
+		Assert.Equal("button_selects4_sort_all_on@Atlas", Sprite("ButtonMenu1"));
+		Assert.Equal("story_003_bg@ExtraStory003", Sprite("ImageDetailBg"));
+		Assert.DoesNotContain(EngineHost.LogLines, l => l.StartsWith("Error:"));
+	}
+
 	/// <summary>The detail view reads the panel's atlas slot, selectStory % 4, and a scroll to a leftmost panel that is
 	/// no multiple of 4 loads each story n into that slot.</summary>
 	[Fact]
