@@ -38,31 +38,6 @@ class SparkEffect : BaseParticleEffect
 	/// <param name="act">Act Particle</param>
 	public override bool On(Texture t, Cyvanor.ActParticles act)
 	{
-		// A missing texture or command also shuts the effect off, while a non-spark command below
-		// leaves the current state untouched.
-		if(t == null || act == null){
-			Off();
-			return false;
-		}
-		if(act.Type != Cyvanor.ParticleType.SPARK){
-			return false;
-		}
-		
-		ParticleTexture = t;
-		Speed = act.Speed;
-		Volume = act.Volume;
-		Size = act.Size;
-		
-		// Any value other than FRONT shows the back layer, so exactly one of the two objects is
-		// active.
-		if(act.Far == Cyvanor.TinyFarType.FRONT){
-			FrontObject.gameObject.SetActive(true);
-			BackObject.gameObject.SetActive(false);
-		}else{
-			FrontObject.gameObject.SetActive(false);
-			BackObject.gameObject.SetActive(true);
-		}
-		
-		return true;
+		return On(t, act, Cyvanor.ParticleType.SPARK);
 	}
 }
